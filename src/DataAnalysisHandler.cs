@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using DataStorage.SharedObjects;
-using DataVectorContract;
 using DataVectorInterfaces;
 using Microsoft.Extensions.Logging;
 using ParamObj;
@@ -14,7 +13,6 @@ using Pegasus.Common.Contracts.MeasureEngine;
 using Pegasus.Common.MessagingInterfaces;
 using Pegasus.Common.Utilities;
 using QuantInterfaces;
-using NorleriaDefines;
 
 namespace Pegasus.Backend.Engines.AnalysisEngine
 {

@@ -471,7 +471,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             var executingDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             if (executingDir != null)
             {
-                var quantMethodFilePath = System.IO.Path.Combine(executingDir, "QuantMethods\\" + methodFilename);
+                var quantMethodFilePath = System.IO.Path.Combine(executingDir, "QuantMethods", methodFilename);
                 return quantMethodFilePath;
             }
             return null;

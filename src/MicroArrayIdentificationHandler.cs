@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DataStorage.SharedObjects;
 using Pegasus.Backend.Engines.AnalysisEngine.Analyzers;
-using Pegasus.Backend.Engines.AnalysisEngine.Utils;
 using Pegasus.Common.Contracts.AnalysisEngine;
 using Pegasus.Common.MessagingInterfaces;
 using Pegasus.Common.Utilities;

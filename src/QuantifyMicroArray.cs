@@ -1,12 +1,10 @@
 using ParamObj;
 using QuantInterfaces;
 using QuantFileFormat;
-using NorleriaDefines;
 using UVResources.Translatable;
 using DataVectorInterfaces;
 using DataStorage.Schema;
 using UVCollectParameters;
-using NorleriaUtilities;
 namespace Pegasus.Backend.Engines.AnalysisEngine
 {
     /// <summary>

@@ -1,9 +1,7 @@
 using ParamObj;
 using QuantInterfaces;
 using Pegasus.Common.Contracts.AnalysisEngine;
-using NorleriaDefines;
 using DataVectorInterfaces;
-using NorleriaUtilities;
 
 namespace Pegasus.Backend.Engines.AnalysisEngine
 {

@@ -6,8 +6,6 @@ using DataVectorInterfaces;
 using ParamObj;
 using QuantInterfaces;
 using QuantFileFormat;
-using NorleriaDefines;
-using NorleriaUtilities;
 using DataStorage.SharedObjects;
 
 using Pegasus.Common.Utilities;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pegasus.Backend.Shared.DeviceInfoTable;
 using DataStorage.Schema;
 using System;
 using System.Globalization;

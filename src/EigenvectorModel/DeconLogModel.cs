@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Pegasus.Backend.DeconModel.Json;
 using NServiceKit.Text;
 using Pegasus.Common;
 using Pegasus.Common.Constants;
@@ -196,10 +195,8 @@ Separator + "A260InRange");
             try
             {
                 
-                // The separator is a backslash written into the name, so this path assumes
-                // Windows.
                 string 
-folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs\\AnalysisServer");
+folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs", "AnalysisServer");
                 if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);
@@ -217,7 +214,7 @@ folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs\\AnalysisServer");
 
         private static bool CheckFileExist()
         {
-            string folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs\\AnalysisServer");
+            string folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs", "AnalysisServer");
             var fileName = "DeconLog.csv";
             return File.Exists(Path.Combine(folder, fileName));
         }
@@ -233,9 +230,9 @@ folder = Path.Combine(SystemConstants.CommonAppFolder, "Logs\\AnalysisServer");
 
             try
             {
-                // The path is relative to the assembly's own folder and uses backslash separators.
+                // The path is relative to the assembly's own folder.
                 using (var dependentFactorCSV = new 
-StreamReader(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), $@"DeconModel\Data\DependentFactors.csv")))
+StreamReader(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "DeconModel", "Data", "DependentFactors.csv")))
                 {
                     while (!dependentFactorCSV.EndOfStream)
                     {

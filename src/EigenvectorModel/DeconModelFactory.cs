@@ -62,11 +62,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
         {
             try
             {
-                // Model files are looked up under DeconModel\Data next to the executing assembly.
-                // The backslash separator is fixed.
+                // Model files are looked up under DeconModel/Data next to the executing assembly.
                 return new ModelInterpreter(Path.Combine(
                     Path.GetDirectoryName(Assembly
-                        .GetExecutingAssembly().Location), "DeconModel\\Data", fileName));
+                        .GetExecutingAssembly().Location), "DeconModel", "Data", fileName));
             }
             catch (Exception ex)
             {

@@ -196,7 +196,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
                     IntializeDicConfig();
                 var fileStream = File.OpenRead(Path
                     .Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
-                        "ModelConfig\\ModelConfig.csv"));
+                        "ModelConfig", "ModelConfig.csv"));
                 var sr = new StreamReader(fileStream);
                 while (!sr.EndOfStream)
                 {
