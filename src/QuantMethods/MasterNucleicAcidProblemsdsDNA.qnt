@@ -13,6 +13,6 @@
   <Answer name="NA Pass if Correction" type="PassFail" components="Protein;Phenol" wavelength="260" limit="0.03"/>
   <Answer name="Guanidine HCl" type="Height" components="Guanidine HCl" wavelength="230"/>
   <Answer name="Guanidine SCN" type="Height" components="Guanidine SCN" wavelength="230"/>
-  <Answer name="GuHCl Pass if found" type="PassFail" components="Guanidine HCl" wavelength="230" limit="0.03"/>
-  <Answer name="GuSCN Pass if found" type="PassFail" components="Guanidine SCN" wavelength="230" limit="0.03"/>
+  <Answer name="GuHCl Pass if found" type="PassFail" components="Guanidine HCl" wavelength="230" limit="0.05"/>
+  <Answer name="GuSCN Pass if found" type="PassFail" components="Guanidine SCN" wavelength="230" limit="0.05"/>
 </TQMethod>

@@ -28,10 +28,11 @@ namespace Quant
     // </TQMethod>
     // A component's text is its reference spectrum for one unit (wavelength,absorbance pairs); key
     // (optional) is the support-vector key of its fitted spectrum. The fit points are the first
-    // component's wavelengths in the fit range. Answers (decimals default 3):
-    //   Height: Σ coefficient × reference at wavelength over the components, uncertainty its standard error;
+    // component's wavelengths in the fit range. Answers (ResultStr rounded to decimals, default 3):
+    //   Height: Σ coefficient × reference at wavelength over the components; UncertaintyStr its standard error;
     //   Ratio: the sample less the offset and the components not listed, at wavelength ÷ at over;
-    //   PassFail: the Height, UntransPassFailStr "Pass" when it exceeds limit, else "Fail".
+    //   PassFail: as Height, and UntransPassFailStr "Pass" when the value exceeds limit, else "Fail".
+    // Strings that an answer kind does not fill are empty.
 
     /// <summary>
     /// Fits the sample, normalised to 10 mm, as a sum of the references plus a constant offset by
@@ -217,7 +218,8 @@ namespace Quant
 
         private static string Format(double value, int decimals)
         {
-            return value.ToString("F" + decimals, CultureInfo.InvariantCulture);
+            // + 0.0 turns a rounded -0 into 0.
+            return (Math.Round(value, decimals, MidpointRounding.AwayFromZero) + 0.0).ToString("F" + decimals, CultureInfo.InvariantCulture);
         }
 
         private static XmlElement Element(XmlElement parent, string name)
