@@ -11,8 +11,8 @@ namespace Example
 {
     /// <summary>
     /// The host's part: builds the container, starts the analysis engine module, hands it the
-    /// message of one request file and prints what it publishes.
-    /// Usage: dotnet run --project example -- &lt;request.json&gt;
+    /// message of each request file in turn and prints what it publishes.
+    /// Usage: dotnet run --project example -- &lt;request.json&gt; [&lt;request.json&gt; ...]
     /// </summary>
     public static class Program
     {
@@ -23,7 +23,7 @@ namespace Example
             var module = new AnalysisEngineModule(container);
             module.Initialize();
             await module.Start();
-            await module.Dispatch(RequestReader.Read(args[0]));
+            foreach (var file in args) await module.Dispatch(RequestReader.Read(file));
             module.Stop();
         }
     }
