@@ -246,9 +246,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
                 if (!deconvolutionResult.HelpStatus.Equals("Good"))
                 {
                     AlertMetaDataList.Add(alertMetaData);
-                    // The result is stored under the same key BlankAnalyzer uses. That matters if
-                    // both results are merged into one dictionary.
-                    DeconvolutionAnalysisResults.Add("WibAnalysisResults_BadBlank", deconvolutionResult);
+                    DeconvolutionAnalysisResults.Add("WibAnalysisResults_Bubbles", deconvolutionResult);
                 }
             }
             else
