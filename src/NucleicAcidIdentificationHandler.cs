@@ -127,10 +127,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         }
 
         /// <summary>
-        /// Sums impurity concentrations from the first Alert entry's first deconvolution result.
-        /// Returns true with abs 0 when the list is null or there is no Alert entry. Returns false
-        /// with abs 0 on any exception or when a guanidine impurity is present. For example,
-        /// protein 0.2 and phenol 0.05 give abs 0.25 and true.
+        /// Sums impurity concentrations from the first Wib entry's (the contaminant identifier's)
+        /// first deconvolution result. Returns true with abs 0 when the list is null or there is no
+        /// Wib entry. Returns false with abs 0 on any exception or when a guanidine impurity is
+        /// present. For example, protein 0.2 and phenol 0.05 give abs 0.25 and true.
         /// </summary>
         public bool GetContaminantsAbsorbance(List<AnalysisAlertMetaData> AlertMetaDataList, out double abs)
         {
@@ -147,9 +147,9 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     return true;
                 }
 
-                // First throws when an Alert entry has an empty DeconvolutionResults; the catch
+                // First throws when a Wib entry has an empty DeconvolutionResults; the catch
                 // turns that into false.
-                var results = AlertMetaDataList.FirstOrDefault(r => r.MetaDataType == AnalysisMetaDataType.Alert)?.DeconvolutionResults.First();
+                var results = AlertMetaDataList.FirstOrDefault(r => r.MetaDataType == AnalysisMetaDataType.Wib)?.DeconvolutionResults.First();
 
                 if (results == null) return true;
 

@@ -47,8 +47,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
 
             var helpStatus = "Good";
 
-            // The 0.05f literal is a float widened to double, so the cutoff is not exactly 0.05.
-            if (naConc < 0.05f)
+            if (naConc < 0.05)
                 helpStatus = "CantCalculate";
             else
             {
