@@ -170,6 +170,8 @@ Separator + "A260InRange");
             try
             {
                 InitializeFile();
+                if (!CheckFileExist())
+                    resultLines.Insert(0, GetLogHeader());
                 var unifiedString = resultLines.Join("\r\n");
                 // AppendText creates the file if it is missing and otherwise adds to the end. Each
                 // line ends with the platform newline.
