@@ -1,7 +1,8 @@
 // Stand-in for the maker's BasicMathOperations library, written from this code's calls:
-// polynomial curves and linear interpolation.
+// polynomial curves, linear interpolation and the matrix inverse of least-squares fits.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DataVectorInterfaces;
 using ParamObj;
 
@@ -73,6 +74,58 @@ namespace BasicMathOperations
                 }
             }
             return Math.Abs(at - x[0]) <= Math.Abs(at - x[x.Length - 1]) ? y[0] : y[y.Length - 1];
+        }
+    }
+
+    internal static class LinearAlgebra
+    {
+        /// <summary>Gauss-Jordan inverse of the n × n matrix; null when it is singular.</summary>
+        internal static double[,] Invert(double[,] a, int n)
+        {
+            var w = new double[n, 2 * n];
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < n; j++)
+                {
+                    w[i, j] = a[i, j];
+                }
+                w[i, n + i] = 1;
+            }
+            double tolerance = 1e-12 * Enumerable.Range(0, n).Max(i => Math.Abs(a[i, i]));
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = Enumerable.Range(col, n - col).OrderByDescending(r => Math.Abs(w[r, col])).First();
+                if (Math.Abs(w[pivot, col]) <= tolerance)
+                {
+                    return null;
+                }
+                for (int k = 0; k < 2 * n; k++)
+                {
+                    (w[col, k], w[pivot, k]) = (w[pivot, k], w[col, k]);
+                }
+                double scale = w[col, col];
+                for (int k = 0; k < 2 * n; k++)
+                {
+                    w[col, k] /= scale;
+                }
+                for (int r = 0; r < n; r++)
+                {
+                    double f = r == col ? 0 : w[r, col];
+                    for (int k = 0; k < 2 * n; k++)
+                    {
+                        w[r, k] -= f * w[col, k];
+                    }
+                }
+            }
+            var inverse = new double[n, n];
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = 0; j < n; j++)
+                {
+                    inverse[i, j] = w[i, n + j];
+                }
+            }
+            return inverse;
         }
     }
 }

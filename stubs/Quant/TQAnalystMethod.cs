@@ -162,7 +162,7 @@ namespace Quant
                     xty[a] += design[i][a] * y[i];
                 }
             }
-            double[,] inverse = Invert(normal, m);
+            double[,] inverse = LinearAlgebra.Invert(normal, m);
             if (inverse == null)
             {
                 errors.Add("The reference spectra are not independent over the fit range");
@@ -241,55 +241,6 @@ namespace Quant
         {
             double[] pair = text.Split(',').Select(v => double.Parse(v, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
             return pair.Length == 2 ? pair : throw new FormatException($"'{text}' is not a wavelength,absorbance pair");
-        }
-
-        /// <summary>Gauss-Jordan inverse of the n × n matrix; null when it is singular.</summary>
-        private static double[,] Invert(double[,] a, int n)
-        {
-            var w = new double[n, 2 * n];
-            for (int i = 0; i < n; i++)
-            {
-                for (int j = 0; j < n; j++)
-                {
-                    w[i, j] = a[i, j];
-                }
-                w[i, n + i] = 1;
-            }
-            double tolerance = 1e-12 * Enumerable.Range(0, n).Max(i => Math.Abs(a[i, i]));
-            for (int col = 0; col < n; col++)
-            {
-                int pivot = Enumerable.Range(col, n - col).OrderByDescending(r => Math.Abs(w[r, col])).First();
-                if (Math.Abs(w[pivot, col]) <= tolerance)
-                {
-                    return null;
-                }
-                for (int k = 0; k < 2 * n; k++)
-                {
-                    (w[col, k], w[pivot, k]) = (w[pivot, k], w[col, k]);
-                }
-                double scale = w[col, col];
-                for (int k = 0; k < 2 * n; k++)
-                {
-                    w[col, k] /= scale;
-                }
-                for (int r = 0; r < n; r++)
-                {
-                    double f = r == col ? 0 : w[r, col];
-                    for (int k = 0; k < 2 * n; k++)
-                    {
-                        w[r, k] -= f * w[col, k];
-                    }
-                }
-            }
-            var inverse = new double[n, n];
-            for (int i = 0; i < n; i++)
-            {
-                for (int j = 0; j < n; j++)
-                {
-                    inverse[i, j] = w[i, n + j];
-                }
-            }
-            return inverse;
         }
 
         private class Parameters : UVQuantParamObject

@@ -203,7 +203,8 @@ namespace Quant
             {
                 return false;
             }
-            var a = new double[n, n + 1];
+            var a = new double[n, n];
+            var b = new double[n];
             for (int p = 0; p < x.Length; p++)
             {
                 for (int i = 0; i < n; i++)
@@ -212,11 +213,11 @@ namespace Quant
                     {
                         a[i, j] += Math.Pow(x[p], i + j + 2 * first);
                     }
-                    a[i, n] += Math.Pow(x[p], i + first) * y[p];
+                    b[i] += Math.Pow(x[p], i + first) * y[p];
                 }
             }
-            double[] coefficients = Solve(a, n);
-            if (coefficients == null)
+            double[,] inverse = LinearAlgebra.Invert(a, n);
+            if (inverse == null)
             {
                 return false;
             }
@@ -224,7 +225,7 @@ namespace Quant
             {
                 c.CorrectionPolynomial.Add(0);
             }
-            c.CorrectionPolynomial.AddRange(coefficients);
+            c.CorrectionPolynomial.AddRange(Enumerable.Range(0, n).Select(i => Enumerable.Range(0, n).Sum(j => inverse[i, j] * b[j])));
             double mean = y.Average();
             double residual = 0, total = 0;
             for (int p = 0; p < x.Length; p++)
@@ -234,42 +235,6 @@ namespace Quant
             }
             c.ComponentSqCorrelationCoeff = total > 0 ? 1 - residual / total : 1;
             return true;
-        }
-
-        /// <summary>Gauss-Jordan elimination of the n × (n + 1) system; null when it is singular.</summary>
-        private static double[] Solve(double[,] a, int n)
-        {
-            double tolerance = 1e-12 * Enumerable.Range(0, n).Max(i => Math.Abs(a[i, i]));
-            for (int col = 0; col < n; col++)
-            {
-                int pivot = col;
-                for (int r = col + 1; r < n; r++)
-                {
-                    if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
-                    {
-                        pivot = r;
-                    }
-                }
-                if (Math.Abs(a[pivot, col]) <= tolerance)
-                {
-                    return null;
-                }
-                for (int k = 0; k <= n; k++)
-                {
-                    double t = a[col, k];
-                    a[col, k] = a[pivot, k];
-                    a[pivot, k] = t;
-                }
-                for (int r = 0; r < n; r++)
-                {
-                    double f = r == col ? 0 : a[r, col] / a[col, col];
-                    for (int k = col; k <= n; k++)
-                    {
-                        a[r, k] -= f * a[col, k];
-                    }
-                }
-            }
-            return Enumerable.Range(0, n).Select(i => a[i, n] / a[i, i]).ToArray();
         }
 
         /// <summary>

@@ -77,14 +77,11 @@ namespace QuantInterfaces
     {
         public QuantOptionsUnitParamObject(bool enabled, string displayName, string internalName, string unitGroup, int logMultiplier)
         {
-            Enabled = enabled;
             DisplayName = displayName;
             InternalName = internalName;
             UnitGroup = unitGroup;
             LogMultiplier = logMultiplier;
         }
-
-        public bool Enabled { get; }
 
         public string DisplayName { get; }
 
