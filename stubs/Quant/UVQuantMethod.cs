@@ -374,6 +374,11 @@ namespace Quant
                     double x1 = (base1Start + base1End) / 2, x2 = (base2Start + base2End) / 2, y1 = Mean(base1Start, base1End);
                     baseline = x1 == x2 ? y1 : y1 + (Mean(base2Start, base2End) - y1) * ((xStart + xEnd) / 2 - x1) / (x2 - x1);
                 }
+                else if (type == BaselineTypes.TwoPointWithBase || type == BaselineTypes.TwoPointNoBase)
+                {
+                    // The flat level of its two points, Base1Start and Base1End.
+                    baseline = (A(base1Start) + A(base1End)) / 2;
+                }
                 else if (type != BaselineTypes.None)
                 {
                     baseline = Mean(base1Start, base1End);

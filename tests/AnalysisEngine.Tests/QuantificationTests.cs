@@ -136,28 +136,29 @@ namespace AnalysisEngine.Tests
         }
 
         // Proteins & Labels: 2 mm; Alexa Fluor 488 (495 nm) and Cy5 (650 nm) on BSA. Unsloped, each
-        // dye's baseline is the mean over 450–850 nm.
+        // dye's baseline is the flat level of its two points, A450 0.0043 and A850 0.
         [Fact]
         public void ProteinsAndLabelsPublishesProteinDyesAndRatios()
         {
             var m = _engine.SendOne<ProteinsAndLabelsQuantificationResultsEvent>("proteins-labels-quant.json");
 
             Assert.Null(m.Errors);
-            Has(m.QuantResults, "Proteins and Labels", 1.047, 3);
-            Has(m.QuantResults, "A260", 0.399, 3);
-            Has(m.QuantResults, "A280", 0.702, 3);
-            Has(m.QuantResults, "260/280", 0.57, 2);
-            Has(m.QuantResults, "Dye 1 Abs", 0.124, 3);
-            Has(m.QuantResults, "Dye 2 Abs", 0.074, 3);
-            Has(m.QuantResults, "Dye 1", 1.752, 3);
-            Has(m.QuantResults, "Dye 2", 0.298, 3);
-            Has(m.QuantResults, "Dye1/280", 0.18, 2);
-            Has(m.QuantResults, "Dye2/280", 0.11, 2);
+            Has(m.QuantResults, "Proteins and Labels", 1.041, 3);
+            Has(m.QuantResults, "A260", 0.391, 3);
+            Has(m.QuantResults, "A280", 0.698, 3);
+            Has(m.QuantResults, "260/280", 0.56, 2);
+            Has(m.QuantResults, "Dye 1 Abs", 0.149, 3);
+            Has(m.QuantResults, "Dye 2 Abs", 0.099, 3);
+            // A495 0.0320 and A650 0.0220 less the flat level, at 10 mm, ÷ ε, in pmol/µL.
+            Has(m.QuantResults, "Dye 1", (0.0320 - (0.0043 + 0) / 2) * 5 / 71000 * 1e6, 3);
+            Has(m.QuantResults, "Dye 2", (0.0220 - (0.0043 + 0) / 2) * 5 / 250000 * 1e6, 3);
+            Has(m.QuantResults, "Dye1/280", 0.21, 2);
+            Has(m.QuantResults, "Dye2/280", 0.14, 2);
         }
 
         [Theory]
         [InlineData(true, false, 1.042, 2.004, 0.2)]  // dyes over the 400/750 line
-        [InlineData(false, true, 0.978, 1.752, 0.18)] // A280 less A340
+        [InlineData(false, true, 0.973, 2.102, 0.21)] // A280 less A340
         public void ProteinsAndLabelsCorrections(bool sloping, bool analysis, double protein, double dye1, double dye1Ratio)
         {
             var m = _engine.SendOne<ProteinsAndLabelsQuantificationResultsEvent>("proteins-labels-quant.json", json =>
@@ -172,10 +173,10 @@ namespace AnalysisEngine.Tests
         }
 
         [Theory]
-        [InlineData("Abs", null, null, null, 0.702)]
-        [InlineData("LgG", null, null, null, 0.512)]
-        [InlineData("OtherProteinE1", "5.8", null, null, 1.21)]
-        [InlineData("OtherProteinEmw", null, "43.8", "66.5", 1.065)]
+        [InlineData("Abs", null, null, null, 0.698)]
+        [InlineData("LgG", null, null, null, 0.509)]
+        [InlineData("OtherProteinE1", "5.8", null, null, 1.203)]
+        [InlineData("OtherProteinEmw", null, "43.8", "66.5", 1.059)]
         public void ProteinsAndLabelsProteinBySampleType(string sampleType, string extCoef, string e1000, string mw, double expected)
         {
             var m = _engine.SendOne<ProteinsAndLabelsQuantificationResultsEvent>("proteins-labels-quant.json", json =>
@@ -196,8 +197,8 @@ namespace AnalysisEngine.Tests
             var m = _engine.SendOne<ProteinsAndLabelsQuantificationResultsEvent>("proteins-labels-quant.json", json =>
                 json["ProteinsAndLabelsSettings"]["Dye2"]["Name"] = "None");
 
-            Has(m.QuantResults, "A280", 0.705, 3);
-            Has(m.QuantResults, "Proteins and Labels", 1.053, 3);
+            Has(m.QuantResults, "A280", 0.703, 3);
+            Has(m.QuantResults, "Proteins and Labels", 1.049, 3);
             Assert.False(m.QuantResults.ContainsKey("Dye 2"));
             Assert.False(m.QuantResults.ContainsKey("Dye2/280"));
         }
