@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
+using DataVectorInterfaces;
 using Pegasus.Common.Contracts.AnalysisEngine;
+using Pegasus.Common.Utilities;
 using Xunit;
 
 namespace AnalysisEngine.Tests
@@ -203,6 +205,13 @@ namespace AnalysisEngine.Tests
             AssertNumbers(new[] { 0.5, 1, 2 }, Axis(info["absconcpairs"], "X"), 6);
             AssertNumbers(y, Axis(info["absconcpairs"], "Y"), 6);
             AssertNumbers(poly, Numbers(info["CorrectionPolynomial"]), 6);
+            // The curve keeps its concentration units and the equation's units as its Y title.
+            var curve = ((string)info["standardcurve"]).DeserializeDVFromString();
+            curve.GetAxisByType(DimensionTypes.X_axis, out var x);
+            curve.GetAxisByType(DimensionTypes.Y_axis, out var abs);
+            Assert.Equal("mg/mL", x.AxisUnitTextLong);
+            Assert.Equal("Absorbance", abs.AxisUnitTextLong);
+            Assert.Equal("Abs", abs.AxisLongTitle);
             Assert.Empty(sample.Errors);
             Assert.Equal(protein, (double)sample.QuantResults["Protein"], 3);
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using DataVectorBaseItems;
 using DataVectorInterfaces;
 using ParamObj;
@@ -10,7 +11,7 @@ namespace Pegasus.Common.Utilities
 {
     /// <summary>
     /// The text forms of the measurement blob (UTF-8 JSON of a string-keyed object) and of a data
-    /// vector (JSON of its title, X and Y data and collect status).
+    /// vector (JSON of its title, X and Y data, collect status and the axes' unit texts and titles where set).
     /// </summary>
     public static class SerializationExtension
     {
@@ -23,6 +24,27 @@ namespace Pegasus.Common.Utilities
             public double[] Y { get; set; }
 
             public UVCollectStatus CollectStatus { get; set; }
+
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public AxisText XAxis { get; set; }
+
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public AxisText YAxis { get; set; }
+        }
+
+        private class AxisText
+        {
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public string AxisUnitTextLong { get; set; }
+
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public string AxisUnitTextShort { get; set; }
+
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public string AxisShortTitle { get; set; }
+
+            [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+            public string AxisLongTitle { get; set; }
         }
 
         /// <summary>Values come back as string, double, bool or null; objects and arrays as their JSON text.</summary>
@@ -38,7 +60,9 @@ namespace Pegasus.Common.Utilities
                 Title = dv.Title,
                 X = dv.AxisData(DimensionTypes.X_axis),
                 Y = dv.AxisData(DimensionTypes.Y_axis),
-                CollectStatus = (dv as IParamObjectList)?.GetParamObjectByName(typeof(UVCollectStatus).FullName) as UVCollectStatus
+                CollectStatus = (dv as IParamObjectList)?.GetParamObjectByName(typeof(UVCollectStatus).FullName) as UVCollectStatus,
+                XAxis = dv.GetAxisText(DimensionTypes.X_axis),
+                YAxis = dv.GetAxisText(DimensionTypes.Y_axis)
             });
         }
 
@@ -48,9 +72,35 @@ namespace Pegasus.Common.Utilities
             var dv = new GeneralXYPairDataVector { Title = data.Title, CollectStatus = data.CollectStatus };
             dv.GetAxisByType(DimensionTypes.X_axis, out var x);
             x.SetData(data.X);
+            x.SetAxisText(data.XAxis);
             dv.GetAxisByType(DimensionTypes.Y_axis, out var y);
             y.SetData(data.Y);
+            y.SetAxisText(data.YAxis);
             return dv;
+        }
+
+        private static AxisText GetAxisText(this IDataVector dv, DimensionTypes type)
+        {
+            dv.GetAxisByType(type, out var axis);
+            if (axis.AxisUnitTextLong == null && axis.AxisUnitTextShort == null && axis.AxisShortTitle == null && axis.AxisLongTitle == null)
+                return null;
+            return new AxisText
+            {
+                AxisUnitTextLong = axis.AxisUnitTextLong,
+                AxisUnitTextShort = axis.AxisUnitTextShort,
+                AxisShortTitle = axis.AxisShortTitle,
+                AxisLongTitle = axis.AxisLongTitle
+            };
+        }
+
+        private static void SetAxisText(this IVectorAxis axis, AxisText text)
+        {
+            if (text == null)
+                return;
+            axis.AxisUnitTextLong = text.AxisUnitTextLong;
+            axis.AxisUnitTextShort = text.AxisUnitTextShort;
+            axis.AxisShortTitle = text.AxisShortTitle;
+            axis.AxisLongTitle = text.AxisLongTitle;
         }
 
         internal static double[] AxisData(this IDataVector dv, DimensionTypes type)
