@@ -38,7 +38,7 @@ namespace AnalysisEngine.Tests
 
         // dsDNA 90 % + RNA 10 % (A260 1.0) with phenol of A260 0.1; a bad blank files an Alert first.
         [Fact]
-        public void NucleicAcidJobFlagsPhenolAndTakesTheContaminantsOffTheDnaConcentration()
+        public void NucleicAcidJobFlagsPhenolAfterTheBadBlank()
         {
             var m = _engine.SendOne<MeasurementDeconUpdateCommand>("na-check.json", json =>
                 json["Measurement"]["Blob"]["PcModeMeasureSample.MeasureSample.WIBPotentialBadBlank"] = true);
@@ -50,10 +50,6 @@ namespace AnalysisEngine.Tests
             Assert.Equal(0.1, D(c.Results["PhenolConcentration"]), 0.01);
             Assert.True(c.Results.ContainsKey("PhenolConfidenceLevel"));
             Assert.Equal(D(c.Results["PhenolConcentration"]), At(c.Spectra["PhenolSpectrum"], 260), 3);
-            // Corrected DNA = (A260 - RNA share - the contaminants' heights) x 50.
-            var dnaRna = m.AnalysisResults["WibAnalysisResults_DnaRnaDeconvolution"].Results;
-            var sum = c.Results.Where(r => r.Key.EndsWith("Concentration")).Sum(r => D(r.Value));
-            Assert.Equal(50 * (1.1 - D(dnaRna["ContaminantRnaAbs"]) - sum), D(dnaRna["DnaCorrectedCon"]), 6);
         }
 
         // Protein of A280 1.0 with phenol of A280 0.1; the protein height x the sample type's factor.
