@@ -246,9 +246,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             const double bsa = 6.7;
             const double lgG = 13.7;
             const double lysozyme = 26.4;
-            // These inputs default to 1.0 when missing, so each product defaults to 1000.
+            // These inputs default to 1.0 when missing, so each scaled product defaults to 1000.
+            // The E1% coefficient is taken as it is, like the built-in ones.
             var otherProteinEmw = args.GetDoubleValueByKeyName("e1000") * 1000.0;
-            var otherProteinE1 = args.GetDoubleValueByKeyName("extcoef") * 1000.0;
+            var otherProteinE1 = args.GetDoubleValueByKeyName("extcoef");
             var otherProteinMw = args.GetDoubleValueByKeyName("mw") * 1000.0;
 
             var proteinType = args.GetStringValueByKeyName("sampletype");

@@ -204,7 +204,6 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 Region.RegionUsed.Add(1);
                 Region.RegUsePctMeasCorrect = false;
                 Region.RegionPctMeasCorrect.Clear();
-                Region.RegionUsed.Add(1);
                 
                 QuantParams.QuantRegions.RegionList.Add(Region);
 
@@ -394,12 +393,12 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 	if (MethodInfo.MolecularWeightUnits == MoleWeightUnitsEnum.amu)
                 	{
                 		QuantComponent.ComponentMolecularWeightUnit = "Atomic mass units (amu)";
-                		QuantComponent.ComponentMolecWeightMultiplier = 0.0;
+                		QuantComponent.ComponentMolecWeightMultiplier = -3.0;
                 	}
                 	else if (MethodInfo.MolecularWeightUnits == MoleWeightUnitsEnum.Da)
                 	{
                 		QuantComponent.ComponentMolecularWeightUnit = "Daltons (Da)";
-                		// Daltons get -3.0 while amu and kiloDaltons get 0.0. The multiplier
+                		// Daltons, like amu, get -3.0 while kiloDaltons get 0.0. The multiplier
                 		// shifts the weight by a power of ten relative to the others.
                 		QuantComponent.ComponentMolecWeightMultiplier = -3.0;
                     }
@@ -775,10 +774,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 double MinWavelength;
                 double MaxWavelength;
                 GetInstrumentMinMaxWavelength(out MinWavelength, out MaxWavelength);
-                // Math.Min keeps the start at 220 unless the instrument's reported minimum is
-                // lower.
+                // Math.Max keeps the start at 220 unless the instrument's reported minimum is
+                // higher.
                 QuantParams.QuantGeneral.DisplayStartLocation =
-                    Math.Min(220, MinWavelength);
+                    Math.Max(220, MinWavelength);
                 QuantParams.QuantGeneral.DisplayEndLocation = 350;
                 QuantParams.QuantGeneral.CheckMonotone = false;
                 QuantParams.QuantMeasurements.MeasurementList.Clear();
@@ -983,7 +982,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 double MaxWavelength;
                 GetInstrumentMinMaxWavelength(out MinWavelength, out MaxWavelength);
                 QuantParams.QuantGeneral.DisplayStartLocation =
-                    Math.Min(220, MinWavelength);
+                    Math.Max(220, MinWavelength);
                 QuantParams.QuantGeneral.DisplayEndLocation = 350;
                 QuantParams.QuantGeneral.CheckMonotone = false;
                 QuantParams.QuantMeasurements.MeasurementList.Clear();

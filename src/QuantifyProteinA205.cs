@@ -67,7 +67,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public IReportable Quantify(IDataVector DataVector)
         {
             IQuantMethodInterface quantMethod = CreateQuantMethod(DataVector);
-            // The result of CreateQuantMethod is not checked, so a null method throws here.
+            // No method means no report.
+            if (quantMethod == null)
+            {
+                return null;
+            }
             quantMethod.Calibrate();
             quantMethod.Predict(DataVector);
             return quantMethod.QuantResults;

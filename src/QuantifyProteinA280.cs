@@ -95,25 +95,24 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 else if (SampleType == "OtherProteinEmw")
                 {
                     dValue = 1;
-                    // If the parse fails, TryParse writes 0 over the preset 1, and the reciprocal
-                    // later becomes infinite. A successful parse gives E1000 × 1000.
-                    double.TryParse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dValue);
+                    // Text that is not a number throws, so the caller reports it. A number gives
+                    // E1000 × 1000.
+                    dValue = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                     dValue = dValue * 1000.0;
                 }
                 else if (SampleType == "OtherProteinE1")
                 {
                     dValue = 1;
-                    // If the parse fails, TryParse writes 0 here too, so the preset 1 never
-                    // survives.
-                    double.TryParse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out dValue);
+                    // Text that is not a number throws here too.
+                    dValue = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (SampleType == "OtherProteinEmw")
                 {
                     component.ComponentUseExtinction = ExtinctionCoefficientTypes.Emw;
                     double value = 1;
-                    double.TryParse(MW, System.Globalization.NumberStyles.Any,
-                        System.Globalization.CultureInfo.InvariantCulture, out value);
+                    value = double.Parse(MW, System.Globalization.NumberStyles.Any,
+                        System.Globalization.CultureInfo.InvariantCulture);
                     // MW is scaled by 1000 on entry. For example, an MW of 66.5 becomes 66500.
                     component.ComponentMolecularWeight = value * 1000.0;
                     component.ComponentMolecWeightMultiplier = -3.0;
@@ -151,6 +150,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public IReportable Quantify(IDataVector DataVector)
         {
             IQuantMethodInterface quantMethod = CreateQuantMethod(DataVector);
+            if (quantMethod == null)
+            {
+                return null;
+            }
             quantMethod.Calibrate();
             quantMethod.Predict(DataVector);
             return quantMethod.QuantResults;

@@ -130,22 +130,21 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 }
                 else if (SampleType == "OtherProteinEmw")
                 {
-                    // When parsing fails, dValue is 0, which leads to a zero coefficient and an
-                    // infinite factor below.
-                    double.TryParse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var dValue);
+                    // Text that is not a number throws, so the caller reports it.
+                    var dValue = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                     fE1000 = dValue * 1000.0;
                 }
                 else if (SampleType == "OtherProteinE1")
                 {
-                    double.TryParse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var dValue);
+                    var dValue = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                     fE1000 = dValue;
                 }
 
                 if (SampleType == "OtherProteinEmw")
                 {
                     polypeptideComponent.ComponentUseExtinction = ExtinctionCoefficientTypes.Emw;
-                    double.TryParse(MW, System.Globalization.NumberStyles.Any,
-                                        System.Globalization.CultureInfo.InvariantCulture, out var value);
+                    var value = double.Parse(MW, System.Globalization.NumberStyles.Any,
+                                        System.Globalization.CultureInfo.InvariantCulture);
                     polypeptideComponent.ComponentMolecularWeight = value * 1000.0;
                     polypeptideComponent.ComponentMolecWeightMultiplier = -3.0;
                     // This reparse of E1000 is not used; fE1000 already holds the scaled value.

@@ -68,9 +68,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             }
 
             // Assigned back even though it may be the same object, so the method sees the updated
-            // pathlength before Predict. If the cast failed, qntParams is null here.
-            qntMethodLocal.QuantParameters = qntParams;
-            qntMethodLocal.Predict(qntParams, dataVector, true, ref errorList);
+            // pathlength before Predict. If the cast failed, the method keeps its own parameters.
+            if (qntParams != null)
+                qntMethodLocal.QuantParameters = qntParams;
+            qntMethodLocal.Predict(qntMethodLocal.QuantParameters, dataVector, true, ref errorList);
             result = qntMethodLocal.QuantResults;
 
             return result;
@@ -136,16 +137,17 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     }
                 }
 
-                qntMethodLocal.QuantParameters = qntParams;
+                if (qntParams != null)
+                    qntMethodLocal.QuantParameters = qntParams;
                 // Calibrate if method not calibrated
-                if (qntParams.QuantGeneral.MethodCalibrated == false)
+                if (qntParams != null && qntParams.QuantGeneral.MethodCalibrated == false)
                 {
-                    // Calibration must happen before Predict. If qntParams is null because the
-                    // cast failed, the MethodCalibrated check throws.
+                    // Calibration must happen before Predict. Parameters of another type keep
+                    // the method's own calibration.
                     qntMethodLocal.Calibrate();// error details ignored, predict will evaluate manual standardization result
                 }
 
-                qntMethodLocal.Predict(qntParams, dataVector, true, ref errorList);
+                qntMethodLocal.Predict(qntMethodLocal.QuantParameters, dataVector, true, ref errorList);
                 result = qntMethodLocal.QuantResults;
             }
 

@@ -161,7 +161,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
         }
 
-        List<StandardWithID> _standards;
+        List<StandardWithID> _standards = new List<StandardWithID>();
 
         /// <summary>
         /// Returns false until CreateQuantMethod has been called. The standard only enters the fit
@@ -345,9 +345,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             {
                 QuantStandard newStandard = new QuantStandard();
 
-                // the first standard gets no entry in the list of concentrations.
-                if (i != 0)
-                    newStandard.StandardConcentrations.Add(conc[i]);
+                // every standard, the first included, gets its entry in the list of concentrations.
+                newStandard.StandardConcentrations.Add(conc[i]);
 
                 // but we bloody well do need to add the absorbance to the list, zero absorbance isn't an error.
                 // all of these lists are linked to each other, in order.
@@ -497,8 +496,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 if (status)
                 {
                     // The curve is only requested when status is true; if status is true while no
-                    // calibration has succeeded, GetCalibrationCurve returns null.
-                    string serializedCal = GetCalibrationCurve(conc_abs_pairs).SerializeDVToString();
+                    // calibration has succeeded, GetCalibrationCurve returns null and so does its text.
+                    string serializedCal = GetCalibrationCurve(conc_abs_pairs)?.SerializeDVToString();
                     kvp.Add("standardcurve", serializedCal);
                 }
             }

@@ -323,8 +323,8 @@ namespace SupportItems
             }
             else
             {
-                // The arrays are sized to all standards, so when some are not used for
-                // calibration, the trailing entries stay 0 and are included in the axis data.
+                // The arrays are sized to all standards and then cut to the ones used for
+                // calibration.
                 xData = new double[stdList.Count];
                 yData = new double[stdList.Count];
                 i = 0;
@@ -337,6 +337,8 @@ namespace SupportItems
                         i++;
                     }
                 }
+                Array.Resize(ref xData, i);
+                Array.Resize(ref yData, i);
             }
             rv.GetAxisByType(DimensionTypes.index_X_axis, out xAxis);
             rv.GetAxisByType(DimensionTypes.index_Y_axis, out yAxis);
@@ -362,6 +364,7 @@ namespace SupportItems
             // this range.
             xAxis.First = xAxis.MinValue;
             xAxis.Last = xAxis.MaxValue;
+            rv.EndObjectChange();
 
             return rv;
         }

@@ -53,6 +53,27 @@ namespace AnalysisEngine.Tests
             Has(m.QuantResults, "Protein A280", expected, 3);
         }
 
+        // A coefficient or weight that is not a number is reported, not turned into an infinite concentration.
+        [Theory]
+        [InlineData("protein-a280.json", "OtherProteinE1", "", "43.8", "66.5")]
+        [InlineData("protein-a280.json", "OtherProteinEmw", "5.8", "", "66.5")]
+        [InlineData("protein-a280.json", "OtherProteinEmw", "5.8", "43.8", "")]
+        [InlineData("proteins-labels-quant.json", "OtherProteinEmw", "5.8", "", "66.5")]
+        public void AnExtinctionOrWeightThatIsNoNumberIsAnError(string file, string sampleType, string extCoef, string e1000, string mw)
+        {
+            var m = Assert.IsAssignableFrom<QuantificationResultsEvent>(Assert.Single(_engine.Send(file, json =>
+            {
+                var settings = json["ProteinsAndLabelsSettings"] ?? json;
+                settings["SampleType"] = sampleType;
+                settings["ExtCoef"] = extCoef;
+                settings["E1000"] = e1000;
+                settings["MW"] = mw;
+            })));
+
+            Assert.Empty(m.QuantResults);
+            Assert.Contains("FormatException", Assert.Single(m.Errors));
+        }
+
         // Protein A205: 2 mm spectrum; at 10 mm A205 7.77, A280 0.2525, A340 0.02.
         [Fact]
         public void ProteinA205PublishesMethod31Concentration()
