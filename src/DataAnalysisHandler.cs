@@ -91,9 +91,9 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                                         , SpectrumResultsInString =
                                             DataAnalysisHelper.SerializeToString((SpectrumResults)spectrumResults)};
             _logger.LogInformation(string.Format("Finish quantification for chemometric method and send back quant results. Message Id: {0}", message.CorrelationId));
-            // Publish is skipped silently when no publisher was injected. Its returned value is
-            // not awaited, so publish failures are not observed here.
-            _publisher?.Publish(m);
+            // Publish is skipped silently when no publisher was injected. It is waited for, so a
+            // publish failure fails the handler.
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -200,6 +200,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             catch (Exception e)
             {
                 _logger.LogError("Failed to quantify measurement data for custom method. Error: " + e.Message);
+                errors.Add(e.Message);
             }
 
             m.Errors = errors;
@@ -207,7 +208,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             m.MethodParamInfo = message.CustomMethod.MethodParamInfo;
 
             _logger.LogInformation(string.Format("Finish quantification for custom method and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -307,7 +308,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             };
 
             _logger.LogInformation(string.Format("Finish quantification for nucleic acid and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -352,7 +353,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             };
 
             _logger.LogInformation(string.Format("Finish quantification for Protein A280 and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -395,7 +396,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             };
 
             _logger.LogInformation(string.Format("Finish quantification for Protein A205 and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -444,7 +445,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             };
 
             _logger.LogInformation(string.Format("Finish quantification for microarray and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -494,7 +495,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             };
 
             _logger.LogInformation(string.Format("Finish quantification for Proteins&Labels and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -582,19 +583,20 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             catch (Exception e)
             {
                 _logger.LogError("Failed to quantify measurement data for colorimetrics protein. Error: " + e.Message);
+                errors.Add(e.Message);
             }
 
             m.Errors = errors;
 
-            // Every error reported to the caller is also logged. Exceptions caught above are
-            // logged separately and are not in this list.
+            // Every error reported to the caller is also logged, so an exception caught above is
+            // logged twice.
             errors.ForEach(x =>
             {
                 _logger.LogError(x);
             });
 
             _logger.LogInformation(string.Format("Finish quantification for colorimetrics protein and send back quant results. Message Id: {0}", message.CorrelationId));
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }
@@ -637,7 +639,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             _logger.LogInformation("Finish add standard data for colorimetrics protein and send back results." + $"Result:{m.IsSucceeded} Message Id: {message.CorrelationId}");
 
-            _publisher?.Publish(m);
+            _publisher?.Publish(m).GetAwaiter().GetResult();
 
             return Task.CompletedTask;
         }

@@ -101,13 +101,13 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 if (analysisUpdateCommand.AlertMetaDataList.Count > 0 ||
                     analysisUpdateCommand.AnalysisResults.Count > 0)
                 {
-                    _publisher?.Publish(analysisUpdateCommand);
+                    _publisher?.Publish(analysisUpdateCommand).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
             {
                 // Any analyzer failure is turned into a failed AnalysisAlertEvent, so the handler
-                // itself completes without throwing.
+                // itself throws only when that alert cannot be published.
                 _logger.LogError(
                     "Failed to Identify Contaminants for MicroArray. Message Id: {CorrelationId}, Error Message: {ErrorMessage}",
                     message.CorrelationId,
@@ -120,7 +120,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     IsSucceeded = false,
                     ErrorMessage = ex.Message
                 };
-                _publisher?.Publish(analysisAlert);
+                _publisher?.Publish(analysisAlert).GetAwaiter().GetResult();
             }
 
             return Task.CompletedTask;

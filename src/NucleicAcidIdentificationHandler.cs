@@ -105,7 +105,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     analysisUpdateCommand.AnalysisResults.Count > 0)
                 {
                     // Publishing is skipped when there are neither alerts nor results.
-                    _publisher?.Publish(analysisUpdateCommand);
+                    _publisher?.Publish(analysisUpdateCommand).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
@@ -121,7 +121,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     IsSucceeded = false,
                     ErrorMessage = ex.Message
                 };
-                _publisher?.Publish(analysisAlert);
+                _publisher?.Publish(analysisAlert).GetAwaiter().GetResult();
             }
             return Task.CompletedTask;
         }

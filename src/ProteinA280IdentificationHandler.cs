@@ -110,7 +110,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // result.
                 if (update.AlertMetaDataList.Count > 0 || update.AnalysisResults.Count > 0)
                 {
-                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update);
+                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
@@ -127,7 +127,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 };
                 // The failure alert goes out on a separate event, so consumers get either the
                 // update or this alert from a single run.
-                _publisher?.Publish<IAnalysisAlertEvent>(alert);
+                _publisher?.Publish<IAnalysisAlertEvent>(alert).GetAwaiter().GetResult();
             }
 
             return Task.CompletedTask;

@@ -103,7 +103,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // Empty output from every analyzer means no update message at all.
                 if (update.AlertMetaDataList.Count > 0 || update.AnalysisResults.Count > 0)
                 {
-                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update);
+                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
@@ -118,7 +118,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     IsSucceeded = false,
                     ErrorMessage = ex.Message
                 };
-                _publisher?.Publish<IAnalysisAlertEvent>(alert);
+                _publisher?.Publish<IAnalysisAlertEvent>(alert).GetAwaiter().GetResult();
             }
 
             return Task.CompletedTask;

@@ -105,7 +105,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 if (update.AlertMetaDataList.Count > 0 || update.AnalysisResults.Count > 0)
                 {
-                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update);
+                    _publisher?.Publish<IMeasurementDeconUpdateCommand>(update).GetAwaiter().GetResult();
                 }
             }
             catch (Exception ex)
@@ -120,7 +120,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     IsSucceeded = false,
                     ErrorMessage = ex.Message
                 };
-                _publisher?.Publish<IAnalysisAlertEvent>(alert);
+                _publisher?.Publish<IAnalysisAlertEvent>(alert).GetAwaiter().GetResult();
             }
 
             return Task.CompletedTask;

@@ -110,9 +110,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
                 }
             };
             alertMetaData.AdditionalResults.Add("WibBlankResult", dto);
-            // Reads the sample-mode key even on a blank run. If it is missing, the entry is simply
-            // left out.
-            var measureType = _measureResults.GetValueByKeyName("PcModeMeasureSample.start.MeasurementType");
+            // Reads the sample-mode key, else the blank-mode key of a blank run. If both are missing,
+            // the entry is simply left out.
+            var measureType = _measureResults.GetValueByKeyName("PcModeMeasureSample.start.MeasurementType")
+                              ?? _measureResults.GetValueByKeyName("PcModeBlank.start.MeasurementType");
             if (measureType != null)
                 alertMetaData.AdditionalResults.Add("MeasurementType", measureType);
             AlertMetaDataList.Add(alertMetaData);

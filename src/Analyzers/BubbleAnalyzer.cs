@@ -209,9 +209,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
 
             if (_measureResults.ContainsKeyWithUpperInvariant(keyNameForMeasurementType))
             {
-                // Read as a double with a default of 1.0. The value is only recorded, never
-                // checked.
-                var measurementtype = _measureResults.GetDoubleValueByKeyName(keyNameForMeasurementType, 1.0);
+                // Recorded as given, for example "Sample"; it is never checked.
+                var measurementtype = _measureResults.GetValueByKeyName(keyNameForMeasurementType);
                 alertMetaData.AdditionalResults.Add(keyNameForMeasurementType, measurementtype);
                 measurementFactors.Add(keyNameForMeasurementType, measurementtype);
             }

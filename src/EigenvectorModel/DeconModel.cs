@@ -270,9 +270,9 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
             var data = new double[0];
             if (ordinateVector != null) ordinateVector.GetData(ref data);
             // The input is truncated to the model's expected size. A shorter spectrum is left
-            // zero-padded in the matrix, as far as Matrix initialises to zero.
+            // zero-padded in the matrix, which Matrix initialises to zero.
             var size = Math.Min(modelInterpreter.inputDataSize, data.Length);
-            var inputMatrix = new Matrix(1, size);
+            var inputMatrix = new Matrix(1, modelInterpreter.inputDataSize);
             for (var index = 0; index < size; index++) inputMatrix[0, index] = data[index];
 
             // The interpreter is shared and stateful, so its input data and results must be read

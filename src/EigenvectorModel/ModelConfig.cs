@@ -194,10 +194,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
                 // from the field defaults.
                 if (dicConfigSetting.Count == 0)
                     IntializeDicConfig();
-                var fileStream = File.OpenRead(Path
+                using var fileStream = File.OpenRead(Path
                     .Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                         "ModelConfig", "ModelConfig.csv"));
-                var sr = new StreamReader(fileStream);
+                using var sr = new StreamReader(fileStream);
                 while (!sr.EndOfStream)
                 {
                     var arr = sr.ReadLine().Split(',');
@@ -221,7 +221,6 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
             }
             catch (Exception ex)
             {
-                // The stream and reader are not disposed on this path.
                 Console.WriteLine(ex);
             }
         }

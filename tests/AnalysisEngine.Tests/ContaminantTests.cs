@@ -56,7 +56,8 @@ namespace AnalysisEngine.Tests
         [Theory]
         [InlineData("Bsa", "", "", 1.493)]
         [InlineData("OtherProteinEmw", "43.824", "66.4", 1.515)]
-        public void ProteinA280JobFlagsPhenolAndScalesTheProteinByTheSampleType(string type, string e1000, string mw, double protein)
+        [InlineData("OtherProteinE1", "", "", 1.493, "6.7")]
+        public void ProteinA280JobFlagsPhenolAndScalesTheProteinByTheSampleType(string type, string e1000, string mw, double protein, string extcoef = "")
         {
             var m = _engine.SendOne<MeasurementDeconUpdateCommand>("a280-ident.json", json =>
             {
@@ -64,6 +65,7 @@ namespace AnalysisEngine.Tests
                 args["sampletype"] = type;
                 args["e1000"] = e1000;
                 args["mw"] = mw;
+                args["extcoef"] = extcoef;
             });
 
             var c = Contaminants(m);
@@ -98,6 +100,19 @@ namespace AnalysisEngine.Tests
             Assert.Equal(0.1, D(c.Results[height]), 3);
             Assert.True(c.Results.ContainsKey(confidence));
             Assert.Equal(0.1, At(c.Spectra[spectrum], wavelength), 3);
+        }
+
+        [Fact]
+        public void AnUpdateThatCannotBePublishedGivesAFailedAlertEvent()
+        {
+            _engine.Publisher.FailOn = typeof(MeasurementDeconUpdateCommand);
+
+            var published = _engine.Send("na-check.json");
+
+            Assert.IsType<MeasurementDeconUpdateCommand>(published[0]);
+            var e = Assert.IsType<AnalysisAlertEvent>(published[1]);
+            Assert.False(e.IsSucceeded);
+            Assert.Equal("The broker is down", e.ErrorMessage);
         }
 
         [Theory]

@@ -14,15 +14,17 @@ using Xunit;
 
 namespace AnalysisEngine.Tests
 {
-    /// <summary>Collects what the module publishes.</summary>
+    /// <summary>Collects what the module publishes; a message of the type FailOn is collected and its publish faults.</summary>
     public class RecordingPublisher : IPublishEndpoint
     {
         public List<object> Messages { get; } = new List<object>();
 
+        public Type FailOn { get; set; }
+
         public Task Publish<T>(T message)
         {
             Messages.Add(message);
-            return Task.CompletedTask;
+            return message.GetType() == FailOn ? Task.FromException(new InvalidOperationException("The broker is down")) : Task.CompletedTask;
         }
     }
 
@@ -35,6 +37,8 @@ namespace AnalysisEngine.Tests
         public static readonly string Requests = Path.Combine(FindRoot(), "example", "requests");
 
         private readonly RecordingPublisher _publisher = new RecordingPublisher();
+
+        public RecordingPublisher Publisher => _publisher;
         private readonly AnalysisEngineModule _module;
 
         public EngineHarness()

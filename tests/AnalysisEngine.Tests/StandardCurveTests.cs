@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using DataVectorInterfaces;
+using Pegasus.Backend.Engines.AnalysisEngine;
 using Pegasus.Common.Contracts.AnalysisEngine;
 using Pegasus.Common.Utilities;
 using Xunit;
@@ -158,16 +159,32 @@ namespace AnalysisEngine.Tests
             Assert.Contains(NotCalibrated, otherExperiment.Errors);
         }
 
-        [Fact]
-        public void InitialStandardsCalibrateTheAssayForTheirGroup()
+        // Linear fit of (0, 0), (0.25, 0.21) ... (2, 1.28): 0.051474 + 0.638316 x; without (0, 0) the first
+        // standard keeps its own concentration and the fit is the example's 0.089451 + 0.611951 x.
+        [Theory]
+        [InlineData(0, 0.859)]
+        [InlineData(1, 0.834)]
+        public void InitialStandardsCalibrateTheAssayForTheirGroup(int skipped, double concentration)
         {
-            var m = _engine.SendOne<ColorimetricsInitialStandardsResultEvent>("initial-standards.json");
+            var m = _engine.SendOne<ColorimetricsInitialStandardsResultEvent>("initial-standards.json", json =>
+            {
+                foreach (var list in new[] { "Absourbances", "Concentrations" })
+                    for (int i = 0; i < skipped; i++) json[list].AsArray().RemoveAt(0);
+            });
             var sample = _engine.SendOne<ColorimetricsQuantificationResultsEvent>("initial-standards-sample.json");
 
             Assert.True(m.IsSucceeded);
             Assert.Equal(Guid.Parse("1a500000-0000-4000-8000-000000000001"), m.CorrelationId);
-            // Linear fit of (0, 0), (0.25, 0.21) ... (2, 1.28): 0.051474 + 0.638316 x.
-            Assert.Equal(0.859, (double)sample.QuantResults["ProteinBCA"], 3);
+            Assert.Equal(concentration, (double)sample.QuantResults["ProteinBCA"], 3);
+        }
+
+        [Fact]
+        public void CalibratingBeforeAnyStandardFailsWithoutThrowing()
+        {
+            var bca = new QuantifyProteinBCA("b1d3f5a7-2c4e-4a6b-8d0f-1e3a5c7e9b2d");
+            bca.CreateQuantMethod();
+
+            Assert.False(bca.Calibrate("Linear"));
         }
 
         [Theory]
@@ -219,7 +236,7 @@ namespace AnalysisEngine.Tests
         [Fact]
         public void AnAnalysisCorrectionWithNoWavelengthLeavesTheCustomResultEmpty()
         {
-            // SetupCustomQuant throws; the handler logs it and publishes the event without results or errors.
+            // SetupCustomQuant throws; the handler logs it and publishes the event with its error and no results.
             var m = _engine.SendOne<CustomMethodQuantificationResultsEvent>("custom-standards-std1.json", json =>
             {
                 var info = json["CustomMethod"]["MethodParamInfo"];
@@ -229,7 +246,7 @@ namespace AnalysisEngine.Tests
             });
 
             Assert.Null(m.QuantResults);
-            Assert.Empty(m.Errors);
+            Assert.Single(m.Errors);
         }
     }
 }
