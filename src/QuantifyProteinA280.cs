@@ -94,7 +94,6 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 }
                 else if (SampleType == "OtherProteinEmw")
                 {
-                    dValue = 1;
                     // Text that is not a number throws, so the caller reports it. A number gives
                     // E1000 × 1000.
                     dValue = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
@@ -102,7 +101,6 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 }
                 else if (SampleType == "OtherProteinE1")
                 {
-                    dValue = 1;
                     // Text that is not a number throws here too.
                     dValue = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 }
@@ -110,8 +108,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 if (SampleType == "OtherProteinEmw")
                 {
                     component.ComponentUseExtinction = ExtinctionCoefficientTypes.Emw;
-                    double value = 1;
-                    value = double.Parse(MW, System.Globalization.NumberStyles.Any,
+                    double value = double.Parse(MW, System.Globalization.NumberStyles.Any,
                         System.Globalization.CultureInfo.InvariantCulture);
                     // MW is scaled by 1000 on entry. For example, an MW of 66.5 becomes 66500.
                     component.ComponentMolecularWeight = value * 1000.0;

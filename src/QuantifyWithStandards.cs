@@ -161,7 +161,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
         }
 
-        List<StandardWithID> _standards = new List<StandardWithID>();
+        List<StandardWithID> _standards;
 
         /// <summary>
         /// Returns false until CreateQuantMethod has been called. The standard only enters the fit
@@ -308,6 +308,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             {
                 statStandardList = qp.QuantStandards.PredefinedStandardList;
                 statStandardList.Clear();
+            }
+
+            if (null == _standards)
+            {
+                _standards = new List<StandardWithID>();
             }
 
             qp.QuantStandards.StandardList.Clear();
