@@ -553,16 +553,63 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             //Create the wavelength measurements.
 
             // Resource shouldn't be translated because it must be English always
-            QuantMeasurement m260 = new QuantMeasurement();
+            QuantMeasurement m230 = new QuantMeasurement();
 
 
             #region 01. MeasResultTypeTranslate
-            m260.MeasResultType = "A230";
-            m260.MeasResultTypeTranslate = "A230";
+            m230.MeasResultType = "A230";
+            m230.MeasResultTypeTranslate = "A230";
             #endregion MeasResultTypeTranslate
 
             #region 02. MeasName
-            m260.MeasName = "A230";
+            m230.MeasName = "A230";
+            #endregion MeasName
+
+            #region 05. MeasRegionType
+            m230.MeasRegionType = MeasureRegionTypes.FixedWavelength;
+            #endregion MeasRegionType
+
+            #region 06. MeasRegionXStart
+            m230.MeasRegionXStart = 230;
+            #endregion MeasRegionXStart
+
+            #region 07. MeasRegionXEnd
+            m230.MeasRegionXEnd = 230;
+            #endregion MeasRegionXEnd
+
+            #region 13. MeasDecimals
+            m230.MeasDecimals = 3;
+            #endregion MeasDecimals
+
+            #region 14. MeasRegBaselineType
+            m230.MeasRegBaselineType = BaselineTypes.None;
+            #endregion MeasRegBaselineType
+
+            #region 16. MeasReportOption
+            // A230 is only needed for the 260/230 ratio, so it is kept out of the results.
+            m230.MeasReportOption = ReportingTypes.DoNotIncludeInResults;
+            #endregion MeasReportOption
+
+            #region 18. MeasUnitName
+            m230.MeasUnitName =
+                UVResources.Translatable.Strings.IDS_AbsorbanceShort;
+            #endregion MeasUnitName
+
+            #region 19. MeasReportNameOfComponent
+            m230.MeasReportNameOfComponent = ReportingOptions.Result |
+                ReportingOptions.Application | ReportingOptions.GraphLegend;
+            #endregion MeasReportNameOfComponent
+            QuantParams.QuantMeasurements.MeasurementList.Add(m230);
+
+
+            #region 01. MeasResultTypeTranslate
+            QuantMeasurement m260 = new QuantMeasurement();
+            m260.MeasResultType = "A260";
+            m260.MeasResultTypeTranslate = "A260";
+            #endregion MeasResultTypeTranslate
+
+            #region 02. MeasName
+            m260.MeasName = "A260";
             #endregion MeasName
 
             #region 05. MeasRegionType
@@ -570,11 +617,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             #endregion MeasRegionType
 
             #region 06. MeasRegionXStart
-            m260.MeasRegionXStart = 230;
+            m260.MeasRegionXStart = 260;
             #endregion MeasRegionXStart
 
             #region 07. MeasRegionXEnd
-            m260.MeasRegionXEnd = 230;
+            m260.MeasRegionXEnd = 260;
             #endregion MeasRegionXEnd
 
             #region 13. MeasDecimals
@@ -586,8 +633,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             #endregion MeasRegBaselineType
 
             #region 16. MeasReportOption
-            // A230 is only needed for the 260/230 ratio, so it is kept out of the results.
-            m260.MeasReportOption = ReportingTypes.DoNotIncludeInResults;
+            m260.MeasReportOption = ReportingTypes.ReportIt;
             #endregion MeasReportOption
 
             #region 18. MeasUnitName
@@ -596,20 +642,19 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             #endregion MeasUnitName
 
             #region 19. MeasReportNameOfComponent
-            m260.MeasReportNameOfComponent = ReportingOptions.Result |
-                ReportingOptions.Application | ReportingOptions.GraphLegend;
+            m260.MeasReportNameOfComponent = ReportingOptions.Result;
             #endregion MeasReportNameOfComponent
-            QuantParams.QuantMeasurements.MeasurementList.Add(m260);
 
+            QuantParams.QuantMeasurements.MeasurementList.Add(m260);
 
             #region 01. MeasResultTypeTranslate
             QuantMeasurement m280 = new QuantMeasurement();
-            m280.MeasResultType = "A260";
-            m280.MeasResultTypeTranslate = "A260";
+            m280.MeasResultType = "A280";
+            m280.MeasResultTypeTranslate = "A280";
             #endregion MeasResultTypeTranslate
 
             #region 02. MeasName
-            m280.MeasName = "A260";
+            m280.MeasName = "A280";
             #endregion MeasName
 
             #region 05. MeasRegionType
@@ -617,11 +662,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             #endregion MeasRegionType
 
             #region 06. MeasRegionXStart
-            m280.MeasRegionXStart = 260;
+            m280.MeasRegionXStart = 280;
             #endregion MeasRegionXStart
 
             #region 07. MeasRegionXEnd
-            m280.MeasRegionXEnd = 260;
+            m280.MeasRegionXEnd = 280;
             #endregion MeasRegionXEnd
 
             #region 13. MeasDecimals
@@ -644,52 +689,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             #region 19. MeasReportNameOfComponent
             m280.MeasReportNameOfComponent = ReportingOptions.Result;
             #endregion MeasReportNameOfComponent
-
             QuantParams.QuantMeasurements.MeasurementList.Add(m280);
-
-            #region 01. MeasResultTypeTranslate
-            QuantMeasurement m205 = new QuantMeasurement();
-            m205.MeasResultType = "A280";
-            m205.MeasResultTypeTranslate = "A280";
-            #endregion MeasResultTypeTranslate
-
-            #region 02. MeasName
-            m205.MeasName = "A280";
-            #endregion MeasName
-
-            #region 05. MeasRegionType
-            m205.MeasRegionType = MeasureRegionTypes.FixedWavelength;
-            #endregion MeasRegionType
-
-            #region 06. MeasRegionXStart
-            m205.MeasRegionXStart = 280;
-            #endregion MeasRegionXStart
-
-            #region 07. MeasRegionXEnd
-            m205.MeasRegionXEnd = 280;
-            #endregion MeasRegionXEnd
-
-            #region 13. MeasDecimals
-            m205.MeasDecimals = 3;
-            #endregion MeasDecimals
-
-            #region 14. MeasRegBaselineType
-            m205.MeasRegBaselineType = BaselineTypes.None;
-            #endregion MeasRegBaselineType
-
-            #region 16. MeasReportOption
-            m205.MeasReportOption = ReportingTypes.ReportIt;
-            #endregion MeasReportOption
-
-            #region 18. MeasUnitName
-            m205.MeasUnitName =
-                UVResources.Translatable.Strings.IDS_AbsorbanceShort;
-            #endregion MeasUnitName
-
-            #region 19. MeasReportNameOfComponent
-            m205.MeasReportNameOfComponent = ReportingOptions.Result;
-            #endregion MeasReportNameOfComponent
-            QuantParams.QuantMeasurements.MeasurementList.Add(m205);
 
             //Create the composite for comparision
             QuantComposite Composite = new QuantComposite();
