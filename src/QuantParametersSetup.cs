@@ -43,7 +43,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             // use an basic method. We want to provide the formula created but we do not
             // need to use standards or some of the more advanded method features.
             if ((!(MethodInfo.IsStandardCurveMethod || (MethodInfo.StandardList != null && MethodInfo.StandardList.Count > 0))) ||
-                MethodInfo.AnalysisWavelengthSelected != false)
+                MethodInfo.AnalysisWavelengthSelected)
             {
                 QuantMethod = SetupCustomQuantBasic(MethodInfo);
             }
@@ -93,7 +93,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             UVQuantParamObject QuantParams = new UVQuantParamObject();
 
 
-            if ((QuantParams) != null)
+            if (QuantParams != null)
             {
                 QuantParams.QuantGeneral.MethodType = (int)MethodTypeEnum.Standard;
 
@@ -270,7 +270,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             QuantMethod = IQuantMethodFactory.CreateMethod((int)MethodTypeEnum.Standard);
             UVQuantParamObject QuantParams = new UVQuantParamObject();
 
-            if ((QuantParams) != null)
+            if (QuantParams != null)
             {
                 // << Quant General >>
                 QuantParams.QuantGeneral.MethodType = (int)MethodTypeEnum.Standard;
@@ -337,7 +337,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     // UseExtCoeff picks a coefficient (absorbance per concentration). Otherwise a
                     // user factor is used (concentration per absorbance), and the other value is
                     // derived as its reciprocal.
-                    if (MethodInfo.UseExtCoeff == true)
+                    if (MethodInfo.UseExtCoeff)
                     {
                         QuantComponent.ComponentUseExtinction =
                             ExtinctionCoefficientTypes.Standard;
@@ -762,7 +762,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public static ParamObject SetupDefaultQuantParametersForProteinA280()
         {
             UVQuantParamObject QuantParams = new UVQuantParamObject();
-            if ((QuantParams) != null)
+            if (QuantParams != null)
             {
                 QuantParams.QuantGeneral.MethodType = (int)MethodTypeEnum.Standard;
 
@@ -822,7 +822,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public static ParamObject SetupQuantParametersForProteinA205(string sampleType, float ExtinctionValue)
         {
             UVQuantParamObject QuantParams = new UVQuantParamObject();
-            if ((QuantParams) != null)
+            if (QuantParams != null)
             {
                 // Set Custom Method flag to false to make operator clear procedure during save operations
                 QuantParams.QuantGeneral.CustomMethod = (int)CustomMethodTypes.None;
@@ -967,7 +967,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         internal static object SetupDefaultQuantParametersForProteinsAndLabels()
         {
             UVQuantParamObject QuantParams = new UVQuantParamObject();
-            if ((QuantParams) != null)
+            if (QuantParams != null)
             {
                 #region [Components Channel] << proteins and labels >>
                 QuantParams.QuantGeneral.MethodType =
