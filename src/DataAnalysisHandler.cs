@@ -60,10 +60,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             {
                  return Task.CompletedTask; 
             }
-            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // The method file is looked up under the machine-wide CommonApplicationData folder,
             // named by MethodGroupDataId, for example "<id>.qnt".
-            var qntPath = Path.Combine(localAppData, "Brimerel Scientific", "Pegasus", "quantmethods");
+            var qntPath = Path.Combine(commonAppData, "Brimerel Scientific", "Pegasus", "quantmethods");
             string qntFile = message.ChemometricMethod.MethodGroupDataId.ToString() + ".qnt";
             var fullPath = Path.Combine(qntPath, qntFile);
 
@@ -75,8 +75,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             var dv = SerializationExtension.DeserializeDVFromString(blob[DataVectorKey].ToString());
             List<string> errors;
             IQuantParameters quantInfo;
-            List<string> cmds;
-            IQuantMethodInterface quantHandle = DataAnalysisHelper.LoadQuantFile(fullPath, out quantInfo, out cmds);
+            List<string> fileErrors;
+            IQuantMethodInterface quantHandle = DataAnalysisHelper.LoadQuantFile(fullPath, out quantInfo, out fileErrors);
             var chemometricQuantHandler = new QuantifyChemometricQuant();
             // The cast to SpectrumResults below assumes Quantify returns that concrete type. A
             // null or other IReportable would throw, and this handler has no try/catch.
@@ -133,15 +133,15 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // re-collects.
                 if (customMethodSettings.IsReCollectStandard) 
                 {
-                    var hanlder = GetQuantHandler(AnalysisTypeEnum.CustomQuant, message.MeasurementTO.ExperimentId.ToString(), customMethodInfo) as QuantifyCustomQuantWithStandards;
-                    if (hanlder != null && customMethodInfo.StandardList != null)
+                    var customHandler = GetQuantHandler(AnalysisTypeEnum.CustomQuant, message.MeasurementTO.ExperimentId.ToString(), customMethodInfo) as QuantifyCustomQuantWithStandards;
+                    if (customHandler != null && customMethodInfo.StandardList != null)
                     {
                         // re collect standard 
                         double std = customMethodInfo.StandardList[customMethodSettings.CurrentLoadStandardId].StandardConcentration;
-                        hanlder.UpdateStandard(dv, std, customMethodInfo.MethodGroupDataId.ToString(), customMethodSettings.CurrentLoadStandardId);
+                        customHandler.UpdateStandard(dv, std, customMethodInfo.MethodGroupDataId.ToString(), customMethodSettings.CurrentLoadStandardId);
 
-                        bool status = hanlder.Calibrate(customMethodInfo.CurveType.ToString());
-                        var results = hanlder.GetCalibrationInfo(status);
+                        bool status = customHandler.Calibrate(customMethodInfo.CurveType.ToString());
+                        var results = customHandler.GetCalibrationInfo(status);
                         results.Add("StandardsCurveStatus", status.ToString());
                         m.QuantResults = DataAnalysisHelper.GetQuantResultDictionary(results);
                     }
@@ -152,15 +152,15 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                     if (customMethodSettings.IsStandard)
                     {
-                        var hander = handler as QuantifyCustomQuantWithStandards;
-                        if (hander != null && customMethodInfo.StandardList != null)
+                        var customHandler = handler as QuantifyCustomQuantWithStandards;
+                        if (customHandler != null && customMethodInfo.StandardList != null)
                         {
                             // add standard 
-                            double std = customMethodInfo.StandardList[hander.StandardsCount].StandardConcentration;
-                            hander.AddStandard(dv, std, customMethodInfo.MethodGroupDataId.ToString());
+                            double std = customMethodInfo.StandardList[customHandler.StandardsCount].StandardConcentration;
+                            customHandler.AddStandard(dv, std, customMethodInfo.MethodGroupDataId.ToString());
 
-                            bool status = hander.Calibrate(customMethodInfo.CurveType.ToString());                     
-                            var results = hander.GetCalibrationInfo(status);
+                            bool status = customHandler.Calibrate(customMethodInfo.CurveType.ToString());                     
+                            var results = customHandler.GetCalibrationInfo(status);
                             results.Add("StandardsCurveStatus", status.ToString());
                             m.QuantResults = DataAnalysisHelper.GetQuantResultDictionary(results);
                         }
@@ -219,7 +219,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         /// a fresh handler is built. At most one handler per AnalysisTypeEnum is cached, so
         /// switching experiments discards the previous group's standards in memory.
         /// </summary>
-        private QuantifyWithStandards GetQuantHandler(AnalysisTypeEnum quantType, string dtoStandardGroupId, CustomMethodParametersInfo MethodInfo = null)
+        private QuantifyWithStandards GetQuantHandler(AnalysisTypeEnum quantType, string dtoStandardGroupId, CustomMethodParametersInfo methodInfo = null)
         {
             QuantifyWithStandards handler = null;
             ParamObject expectedHandler;
@@ -251,7 +251,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // MakeQuantHandler may return null, and in that case nothing is cached and callers
                 // receive null. The colorimetric handlers then publish an event with no results
                 // and no errors.
-                handler = QuantifyWithStandards.MakeQuantHandler(quantType.ToString(), dtoStandardGroupId, MethodInfo);
+                handler = QuantifyWithStandards.MakeQuantHandler(quantType.ToString(), dtoStandardGroupId, methodInfo);
 
                 if (handler != null)
                 {
@@ -535,33 +535,33 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 // The experiment id serves as the standard group id. A new experiment therefore
                 // starts with a freshly loaded handler.
-                QuantifyWithStandards hander = GetQuantHandler(quantType, message.MeasurementTO.ExperimentId.ToString());
-                if (hander != null)
+                QuantifyWithStandards handler = GetQuantHandler(quantType, message.MeasurementTO.ExperimentId.ToString());
+                if (handler != null)
                 {
                     // Re-collect is checked first, then add standard, then plain quantification.
                     if (colorimetricsSettings.IsReCollectStandard) 
                     {
                         // re collect standard 
-                        hander.UpdateStandard(dv, stdConcentration, stdReplicateGroupId.ToString(), colorimetricsSettings.CurrentLoadStandardId);
+                        handler.UpdateStandard(dv, stdConcentration, stdReplicateGroupId.ToString(), colorimetricsSettings.CurrentLoadStandardId);
 
-                        bool status = hander.Calibrate(stdCurveType);
-                        var results = hander.GetCalibrationInfo(status);
+                        bool status = handler.Calibrate(stdCurveType);
+                        var results = handler.GetCalibrationInfo(status);
                         results.Add("StandardsCurveStatus", status.ToString());
                         m.QuantResults = DataAnalysisHelper.GetQuantResultDictionary(results);
 
                     } else if (colorimetricsSettings.IsStandard)
                     {
                         // add standard 
-                        hander.AddStandard(dv, stdConcentration, stdReplicateGroupId.ToString());
+                        handler.AddStandard(dv, stdConcentration, stdReplicateGroupId.ToString());
 
-                        bool status = hander.Calibrate(stdCurveType);
-                        var results = hander.GetCalibrationInfo(status);
+                        bool status = handler.Calibrate(stdCurveType);
+                        var results = handler.GetCalibrationInfo(status);
                         results.Add("StandardsCurveStatus", status.ToString());
                         m.QuantResults = DataAnalysisHelper.GetQuantResultDictionary(results);
                     }
                     else
                     {
-                        spectrumResults = hander.Quantify(dv);
+                        spectrumResults = handler.Quantify(dv);
 
                         if (spectrumResults != null)
                         {
@@ -571,8 +571,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                         {
                             // As in the custom path, this shares the handler's Errors list, so the
                             // appended note stays on the handler.
-                            errors = hander.Errors;
-                            if (!hander.isCalibrated)
+                            errors = handler.Errors;
+                            if (!handler.isCalibrated)
                             {
                                 errors.Add("The method is not calibrated");
                             }
