@@ -279,7 +279,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             (_quantMethod.QuantParameters as UVQuantParamObject).QuantPathlength.CurrentPathlength = HelperItems.GetEffectivePathlength(DataVector);
 
-            if (true == _quantMethod.Predict(DataVector, ref errors))
+            if (_quantMethod.Predict(DataVector, ref errors))
             {
                 results = _quantMethod.QuantResults;
             }
@@ -467,18 +467,18 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             return qp.QuantComponents.ComponentList[0].ComponentSqCorrelationCoeff.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        private List<double> GetCorrectionPolynormial()
+        private List<double> GetCorrectionPolynomial()
         {
             // The null-conditional chain turns a missing method or a non-UV parameter object into
             // null, and the serializer then receives null.
-            ListWithEvents<double> CorrectionPolynomial = (_quantMethod?.QuantParameters as UVQuantParamObject)?.QuantComponents.ComponentList[0].CorrectionPolynomial;
+            ListWithEvents<double> correctionPolynomial = (_quantMethod?.QuantParameters as UVQuantParamObject)?.QuantComponents.ComponentList[0].CorrectionPolynomial;
 
-            if (null == CorrectionPolynomial)
+            if (null == correctionPolynomial)
             {
                 return null;
             }
 
-            return CorrectionPolynomial.ToList();
+            return correctionPolynomial.ToList();
         }
 
         public Dictionary<string, string> GetCalibrationInfo(bool status)
@@ -489,8 +489,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             string r2 = GetR2Value();
             kvp.Add("r2value", r2);
 
-            string corrPolyNorm = NServiceKit.Text.TypeSerializer.SerializeToString(GetCorrectionPolynormial());
-            kvp.Add("CorrectionPolynomial", corrPolyNorm);
+            string correctionPolynomial = NServiceKit.Text.TypeSerializer.SerializeToString(GetCorrectionPolynomial());
+            kvp.Add("CorrectionPolynomial", correctionPolynomial);
 
             IDataVector conc_abs_pairs = GetAbsConcPairs();
             if (null != conc_abs_pairs)
