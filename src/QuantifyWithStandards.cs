@@ -74,13 +74,13 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             // all quant methods use UV_BEER, so this should be the same for all of them.
             // this gets a new Beers-Law style quant method interface
-            quantMethod = QuantInterfaces.IQuantMethodFactory.CreateMethod(1);
+            quantMethod = QuantInterfaces.IQuantMethodFactory.CreateMethod((int)MethodTypeEnum.Standard);
 
             UVQuantParamObject quantParam =  new UVQuantParamObject();
 
             if (quantParam != null)
             {
-                quantParam.QuantGeneral.MethodType = 1;
+                quantParam.QuantGeneral.MethodType = (int)MethodTypeEnum.Standard;
 
                 quantParam.QuantGeneral.DisplayStartLocation = displayStart;
                 quantParam.QuantGeneral.DisplayEndLocation = displayEnd;
