@@ -339,9 +339,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             UVQuantParamObject qp = (_quantMethod.QuantParameters as UVQuantParamObject);
 
-            ListWithEvents<QuantStandard> statStandardList = null;
-
-            statStandardList = qp.QuantStandards.PredefinedStandardList;
+            ListWithEvents<QuantStandard> statStandardList = qp.QuantStandards.PredefinedStandardList;
             statStandardList.Clear();
 
             qp.QuantStandards.StandardList.Clear();
