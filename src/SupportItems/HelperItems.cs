@@ -91,10 +91,10 @@ namespace SupportItems
             double currentPathlength = -1;  // initial invalid value
             if (DataVectorWithParms != null)
             {
-                ParamObject LongDataParamObject = DataVectorWithParms.GetParamObjectByName("UVCollectParameters.UVCollectStatus") as UVCollectStatus;
-                if (LongDataParamObject != null)
+                ParamObject collectStatus = DataVectorWithParms.GetParamObjectByName("UVCollectParameters.UVCollectStatus") as UVCollectStatus;
+                if (collectStatus != null)
                 {
-                    object value = LongDataParamObject.GetByName("EffectivePathlength");
+                    object value = collectStatus.GetByName("EffectivePathlength");
                     if (value is double)
                         currentPathlength = (double)value;
                 }
@@ -283,18 +283,17 @@ namespace SupportItems
 
             IVectorAxis yAxis = null;
             IVectorAxis xAxis = null;
-            PolynomialCurves pc = new PolynomialCurves();
             double[] xData = null;
             double[] yData = null;
 
             ListWithEvents<QuantStandard> stdList = UVParam.QuantStandards.StandardList;
             ListWithEvents<QuantStandard> preStdList = UVParam.QuantStandards.PredefinedStandardList;
 
-            bool interp = ((polyOrder >= 100) ? true : false);
+            bool interp = polyOrder >= 100;
             int i = 0;
 
             rv.StartObjectChange();
-            if (interp == true)
+            if (interp)
             {
                 // First pass counts the qualifying standards so the arrays are sized exactly
                 // before the second pass fills them.
@@ -408,9 +407,7 @@ namespace SupportItems
 
             PolynomialCurves pc = new PolynomialCurves();
 
-            ListWithEvents<QuantStandard> stdList = UVParam.QuantStandards.StandardList;
-            ListWithEvents<QuantStandard> preStdList = UVParam.QuantStandards.PredefinedStandardList;
-            bool interp = ((polyOrder >= 100) ? true : false);
+            bool interp = polyOrder >= 100;
 
             double maxx = xAxis.MaxValue;               // max x value
             double minx = xAxis.MinValue;               // min x value
@@ -480,7 +477,7 @@ namespace SupportItems
 
             ListWithEvents<double> correctionPoly = UVParam.QuantComponents.ComponentList[componentIndex].CorrectionPolynomial;
 
-            if (interp == false)
+            if (!interp)
             {
                 IDataVector calVector1 = null;
                 abs_conc_pairs.CloneTo(ref calVector1);
