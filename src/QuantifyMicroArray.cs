@@ -44,10 +44,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // Parameters are set up further below even when the method is null, but nothing
                 // from that work is returned in that case.
                 if(returnValue != null) returnValue.QuantParameters = uvQuantParameters;
-                var temp = quantOptions.GetByName("UnitList") as ListWithEvents<QuantOptionsUnitParamObject>;
-                if(temp != null)
+                var unitList = quantOptions.GetByName("UnitList") as ListWithEvents<QuantOptionsUnitParamObject>;
+                if(unitList != null)
                 {
-                    SupportItems.HelperItems.GetQuantOptionUnit(NucleicAcidUnit, temp);
+                    SupportItems.HelperItems.GetQuantOptionUnit(NucleicAcidUnit, unitList);
                 }
 
                 //specifically setup the components, measurements and regions
@@ -170,12 +170,12 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 var rawParams = method.QuantParameters as UVQuantParamObject;
                 if (rawParams != null)
                 {
-                    var dv2 = DataVector as IParamObjectList;
-                    if (dv2 != null)
+                    var paramListDataVector = DataVector as IParamObjectList;
+                    if (paramListDataVector != null)
                     {
                         // The default pathlength is replaced only when the data vector carries a
                         // collect status; otherwise it stays as set up.
-                        var collect = dv2.GetParamObjectByName(typeof(UVCollectStatus).FullName) as UVCollectStatus;
+                        var collect = paramListDataVector.GetParamObjectByName(typeof(UVCollectStatus).FullName) as UVCollectStatus;
                         if (collect != null)
                         {
                             rawParams.QuantPathlength.DefaultPathlength = collect.EffectivePathlength;
