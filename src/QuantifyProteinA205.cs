@@ -28,15 +28,15 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public IQuantMethodInterface CreateQuantMethod(IDataVector idv)
         {
             IQuantMethodInterface quantMethod = null;
-            float dvalue;
+            float extinctionCoeff;
             // ExtCoef is parsed with the invariant culture so that a decimal point is read the
             // same on every locale. Text that cannot be parsed, including null, falls back to 31.
             if (!float.TryParse(ExtCoef, System.Globalization.NumberStyles.Any,
-                System.Globalization.CultureInfo.InvariantCulture, out dvalue))
+                System.Globalization.CultureInfo.InvariantCulture, out extinctionCoeff))
             {
-                dvalue = 31.0f;
+                extinctionCoeff = 31.0f;
             }
-            var uvQuantParameters = QuantParametersSetup.SetupQuantParametersForProteinA205(SampleType, dvalue) as UVQuantParamObject;
+            var uvQuantParameters = QuantParametersSetup.SetupQuantParametersForProteinA205(SampleType, extinctionCoeff) as UVQuantParamObject;
             if (uvQuantParameters != null)
             {
                 var pathlength = HelperItems.GetEffectivePathlength(idv);

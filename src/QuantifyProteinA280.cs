@@ -75,34 +75,34 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 // Abs, and any unrecognised sample type, uses a coefficient of 10. The named
                 // proteins use fixed 1 mg/mL coefficients.
-                double dValue = 10;
+                double extinctionCoeff = 10;
                 if (SampleType == "Abs")
                 {
-                    dValue = 10;
+                    extinctionCoeff = 10;
                 }
                 else if (SampleType == "Bsa")
                 {
-                    dValue = 6.7;
+                    extinctionCoeff = 6.7;
                 }
                 else if (SampleType == "LgG")
                 {
-                    dValue = 13.7;
+                    extinctionCoeff = 13.7;
                 }
                 else if (SampleType == "Lysozyme")
                 {
-                    dValue = 26.4;
+                    extinctionCoeff = 26.4;
                 }
                 else if (SampleType == "OtherProteinEmw")
                 {
                     // Text that is not a number throws, so the caller reports it. A number gives
                     // E1000 × 1000.
-                    dValue = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
-                    dValue = dValue * 1000.0;
+                    extinctionCoeff = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
+                    extinctionCoeff = extinctionCoeff * 1000.0;
                 }
                 else if (SampleType == "OtherProteinE1")
                 {
                     // Text that is not a number throws here too.
-                    dValue = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
+                    extinctionCoeff = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (SampleType == "OtherProteinEmw")
@@ -114,10 +114,10 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     component.ComponentMolecularWeight = value * 1000.0;
                     component.ComponentMolecWeightMultiplier = -3.0;
                     value = 1;
-                    // This parse result is not read afterwards; the coefficient comes from dValue.
+                    // This parse result is not read afterwards; the coefficient comes from extinctionCoeff.
                     double.TryParse(E1000, System.Globalization.NumberStyles.Any,
                         System.Globalization.CultureInfo.InvariantCulture, out value);
-                    component.ComponentExtinctionCoeff = dValue;
+                    component.ComponentExtinctionCoeff = extinctionCoeff;
                     component.ComponentExtinctionMultiplier = -3.0;
                     // Example: E1000 of 43.8 gives 43800. Divided by 66500 and multiplied by 10,
                     // the coefficient is about 6.59, and the factor is about 0.152.
@@ -130,7 +130,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     component.ComponentUseExtinction = ExtinctionCoefficientTypes.ComponentFactor;
                     // For the factor types, the coefficient is the 1 mg/mL value and the factor is
                     // its reciprocal; a value of 0 makes the factor infinite.
-                    component.ComponentExtinctionCoeff = dValue;
+                    component.ComponentExtinctionCoeff = extinctionCoeff;
                     component.ComponentExtinctionFactor = 1.0 / component.ComponentExtinctionCoeff;
                     component.ComponentExtinctionMultiplier = 0.0;
                 }

@@ -131,13 +131,12 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 else if (SampleType == "OtherProteinEmw")
                 {
                     // Text that is not a number throws, so the caller reports it.
-                    var dValue = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
-                    fE1000 = dValue * 1000.0;
+                    var e1000 = double.Parse(E1000, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
+                    fE1000 = e1000 * 1000.0;
                 }
                 else if (SampleType == "OtherProteinE1")
                 {
-                    var dValue = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
-                    fE1000 = dValue;
+                    fE1000 = double.Parse(ExtCoef, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (SampleType == "OtherProteinEmw")
