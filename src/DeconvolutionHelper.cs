@@ -284,7 +284,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 ? 1 / (factor / otherProteinMw * 10)
                 : 1 / factor;
 
-            return factor = proteinFactor * 10;
+            return proteinFactor * 10;
         }
 
         /// <summary>
@@ -388,12 +388,12 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 }
             }
 
-            var proteinProteinCorrect = 0.0;
+            var proteinCorrection = 0.0;
             // The factor applies only when the UseProtein flag is set. Otherwise the multiplier
             // stays 0.
             if ((relevance & UseProtein) != 0)
             {
-                proteinProteinCorrect = proteinFactor;
+                proteinCorrection = proteinFactor;
             }
 
             var mapInfo = DeconvolutionUtils.GetProteinQuantInfoMap();
@@ -411,7 +411,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                         {
                             double.TryParse(valueStr, System.Globalization.NumberStyles.Any, 
                                 System.Globalization.CultureInfo.InvariantCulture, out var concentration);
-                            concentration *= proteinProteinCorrect;
+                            concentration *= proteinCorrection;
                             valueStr = concentration.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
                         }
                         results.Add(quantMapInfo.ConcentrationName, valueStr);
@@ -519,11 +519,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         public readonly string UncertaintyName;
         public readonly int Relevancy;
 
-        public QuantMappingInfo(string c, string u, int r)
+        public QuantMappingInfo(string concentrationName, string uncertaintyName, int relevancy)
         {
-            ConcentrationName = c;
-            UncertaintyName = u;
-            Relevancy = r;
+            ConcentrationName = concentrationName;
+            UncertaintyName = uncertaintyName;
+            Relevancy = relevancy;
         }
     }
     public class DeconvolutionUtils
