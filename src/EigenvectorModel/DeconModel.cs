@@ -295,20 +295,20 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
         {
             // Keys are taken in dictionary enumeration order, and the output vector keeps that
             // order.
-            var indexes = _dicDependentFactors.Keys.ToList().ToArray().ToList();
-            var areaDsDna = new List<double>();
+            var indexes = _dicDependentFactors.Keys.ToList();
+            var areas = new List<double>();
             foreach (var key in indexes)
             {
-                var absorbtion = _dicDependentFactors[key];
+                var absorption = _dicDependentFactors[key];
                 var area = 0.0;
                 // Keys with an absorption factor of zero get an area of 0 instead of a division by
                 // zero. Example: yhat 0.5 and factor 25 give an area of 50 × 0.5 / 25 = 1.
-                if (Math.Abs(absorbtion) > 0)
-                    area = 50 * yhat / absorbtion;
-                areaDsDna.Add(area);
+                if (Math.Abs(absorption) > 0)
+                    area = 50 * yhat / absorption;
+                areas.Add(area);
             }
 
-            return DataAnalysisHelper.CreateRegularDataVector("AreaData", indexes.ToArray(), areaDsDna.ToArray(),
+            return DataAnalysisHelper.CreateRegularDataVector("AreaData", indexes.ToArray(), areas.ToArray(),
                 indexes.Min(), indexes.Max(), AxisTypes.Arbitrary, AxisTypes.Custom);
         }
 
