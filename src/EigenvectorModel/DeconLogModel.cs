@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using NServiceKit.Text;
 using Pegasus.Common;
 using Pegasus.Common.Constants;
 
@@ -172,7 +171,6 @@ Separator + "A260InRange");
                 InitializeFile();
                 if (!CheckFileExist())
                     resultLines.Insert(0, GetLogHeader());
-                var unifiedString = resultLines.Join("\r\n");
                 // AppendText creates the file if it is missing and otherwise adds to the end. Each
                 // line ends with the platform newline.
                 using (StreamWriter wf = File.AppendText(FullFilename))
@@ -241,10 +239,10 @@ StreamReader(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().
                         var row = dependentFactorCSV.ReadLine();
                         var section = row.Split(',');
 
-                        var trueADs = Convert.ToDouble(section[0]);
+                        var wavelength = Convert.ToDouble(section[0]);
                         var factor = Convert.ToDouble(section[1]);
 
-                        dependentFactors.Add(trueADs, factor);
+                        dependentFactors.Add(wavelength, factor);
                     }
                 }
 
