@@ -176,7 +176,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
         /// </summary>
         private static Dictionary<string, double> dicConfigSetting = new Dictionary<string, double>();
 
-        private static void IntializeDicConfig()
+        private static void InitializeDicConfig()
         {
             foreach (var item in typeof(ModelConfig).GetFields())
                 if (item.GetCustomAttribute(typeof(ConfigAttribute)) != null)
@@ -193,7 +193,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
                 // Initialised only once, so a reload starts from the values already applied, not
                 // from the field defaults.
                 if (dicConfigSetting.Count == 0)
-                    IntializeDicConfig();
+                    InitializeDicConfig();
                 using var fileStream = File.OpenRead(Path
                     .Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                         "ModelConfig", "ModelConfig.csv"));
@@ -201,7 +201,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
                 while (!sr.EndOfStream)
                 {
                     var arr = sr.ReadLine().Split(',');
-                    var key = arr[0].ToString();
+                    var key = arr[0];
                     var value = Convert.ToDouble(arr[1]);
                     // Names in the CSV that match no [Config] field are ignored.
                     if (dicConfigSetting.ContainsKey(key))
@@ -210,13 +210,13 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.EigenvectorModel
 
                 // Writes every stored value back, including any not listed in the file, to the
                 // static fields.
-                var lstModelConfigProperties = typeof(ModelConfig).GetFields().ToList();
+                var modelConfigFields = typeof(ModelConfig).GetFields().ToList();
                 foreach (var keyValue in dicConfigSetting)
                 {
-                    var propertyInfo
-                        = lstModelConfigProperties.Find(x => x.Name.Equals(keyValue.Key));
-                    if (propertyInfo != null)
-                        propertyInfo.SetValue(null, keyValue.Value);
+                    var field
+                        = modelConfigFields.Find(x => x.Name.Equals(keyValue.Key));
+                    if (field != null)
+                        field.SetValue(null, keyValue.Value);
                 }
             }
             catch (Exception ex)
