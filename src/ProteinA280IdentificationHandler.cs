@@ -60,9 +60,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             // try block, so no failure alert is published for it.
             if (parms.First(kv => kv.Key.Contains("MeasurementType")).Value.ToString() != "Blank")
             {
-                // The cast assumes QuantResults is a Dictionary<string, object>; any other type
-                // throws before the try block.
-                foreach (var kv in (Dictionary<string, object>)message.QuantResults)
+                foreach (var kv in message.QuantResults)
                 {
                     parms[kv.Key] = kv.Value;
                 }
@@ -118,7 +116,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 // Any analyzer failure drops the whole update, so partial results from analyzers
                 // that already ran are not sent.
                 _logger.LogError("Failed to Identify Contaminants for Protein A280. Message Id: {CorrelationId}, Error Message: {ErrorMessage}", 
-                    new object[] { message.CorrelationId, ex.Message });
+                    message.CorrelationId, ex.Message);
                 var alert = new AnalysisAlertEvent
                 {
                     MeasurementId = measurementId,

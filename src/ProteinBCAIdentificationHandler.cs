@@ -61,7 +61,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             // exception rather than a failure alert.
             if (parms.First(kv => kv.Key.Contains("MeasurementType")).Value.ToString() != "Blank")
             {
-                foreach (var kv in (Dictionary<string, object>)message.QuantResults)
+                foreach (var kv in message.QuantResults)
                 {
                     parms[kv.Key] = kv.Value;
                 }

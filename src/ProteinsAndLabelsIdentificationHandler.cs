@@ -61,8 +61,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             // reaches the publisher.
             if (parms.First(kv => kv.Key.Contains("MeasurementType")).Value.ToString() != "Blank")
             {
-                // QuantResults must actually be a Dictionary<string, object> or this cast throws.
-                foreach (var kv in (Dictionary<string, object>)message.QuantResults)
+                foreach (var kv in message.QuantResults)
                 {
                     parms[kv.Key] = kv.Value;
                 }
