@@ -48,11 +48,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             _logger.LogInformation($"Receive Acclaro Contaminants Identification request for Protein A280. Message Id: {message.CorrelationId}");
 
             var setupParams = message.WorkflowProgress.InputArgs;
-            var quantResults = message.WorkflowProgress.Results;
+            var workflowResults = message.WorkflowProgress.Results;
             // Later keys win: workflow results overwrite blob values, and for non-blank
             // measurements the message's quant results overwrite both.
             var parms = message.Measurement.Blob.DeserializeDictionaryFromBytes();
-            foreach (var kv in quantResults)
+            foreach (var kv in workflowResults)
             {
                 parms[kv.Key] = kv.Value;
             }

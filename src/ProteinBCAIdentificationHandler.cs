@@ -49,11 +49,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             _logger.LogInformation($"Receive Acclaro Contaminants Identification request for ProteinBCA. Message Id: {message.CorrelationId}");
 
             var setupParams = message.WorkflowProgress.InputArgs;
-            var quantResults = message.WorkflowProgress.Results;
+            var workflowResults = message.WorkflowProgress.Results;
             // Merge order decides precedence: blob values, then workflow results, then the
             // message's quant results for non-blank measurements.
             var parms = message.Measurement.Blob.DeserializeDictionaryFromBytes();
-            foreach (var kv in quantResults)
+            foreach (var kv in workflowResults)
             {
                 parms[kv.Key] = kv.Value;
             }

@@ -49,11 +49,11 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
             _logger.LogInformation($"Receive Acclaro Contaminants Identification request for Proteins and Labels. Message Id: {message.CorrelationId}");
 
             var setupParams = message.WorkflowProgress.InputArgs;
-            var quantResults = message.WorkflowProgress.Results;
+            var workflowResults = message.WorkflowProgress.Results;
             // Values are layered so the last writer wins: blob, then workflow results, then quant
             // results unless the measurement is a blank.
             var parms = message.Measurement.Blob.DeserializeDictionaryFromBytes();
-            foreach (var kv in quantResults)
+            foreach (var kv in workflowResults)
             {
                 parms[kv.Key] = kv.Value;
             }

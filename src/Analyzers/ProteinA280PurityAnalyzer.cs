@@ -40,14 +40,14 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
                 return;
 
             // A missing "Protein A280" value defaults to 0.0 and yields CantCalculate.
-            var naConc = _measureResults.GetDoubleValueByKeyName("Protein A280", 0.0);
+            var proteinConc = _measureResults.GetDoubleValueByKeyName("Protein A280", 0.0);
             // The lower limit is double.MinValue, so in effect only the upper limit of 0.7 can
             // flag the ratio. For example, 0.9 gives AboveLimit.
             var purityRatio260280 = _measureResults.GetA260A280PurityRatioStatus(double.MinValue, 0.7);
 
             var helpStatus = "Good";
 
-            if (naConc < 0.05)
+            if (proteinConc < 0.05)
                 helpStatus = "CantCalculate";
             else
             {
