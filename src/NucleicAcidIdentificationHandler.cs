@@ -132,7 +132,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
         /// Wib entry. Returns false with abs 0 on any exception or when a guanidine impurity is
         /// present. For example, protein 0.2 and phenol 0.05 give abs 0.25 and true.
         /// </summary>
-        public bool GetContaminantsAbsorbance(List<AnalysisAlertMetaData> AlertMetaDataList, out double abs)
+        public bool GetContaminantsAbsorbance(List<AnalysisAlertMetaData> alertMetaDataList, out double abs)
         {
             abs = 0.0;
             try
@@ -141,15 +141,15 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 DeconImpurity phenol = null;
                 DeconImpurity gUHCL = null;
                 DeconImpurity gUITC = null;
-                DeconDataInfo WIBContaminateInfo = new DeconDataInfo();
-                if (AlertMetaDataList is null)
+                DeconDataInfo contaminantsInfo = new DeconDataInfo();
+                if (alertMetaDataList is null)
                 {
                     return true;
                 }
 
                 // First throws when a Wib entry has an empty DeconvolutionResults; the catch
                 // turns that into false.
-                var results = AlertMetaDataList.FirstOrDefault(r => r.MetaDataType == AnalysisMetaDataType.Wib)?.DeconvolutionResults.First();
+                var results = alertMetaDataList.FirstOrDefault(r => r.MetaDataType == AnalysisMetaDataType.Wib)?.DeconvolutionResults.First();
 
                 if (results == null) return true;
 
@@ -193,7 +193,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 if (protein != null)
                 {
                     // Protein goes in only once, however many of its keys were present.
-                    WIBContaminateInfo.Impurities.Add(protein);
+                    contaminantsInfo.Impurities.Add(protein);
                 }
 
                 if (results.Results.ContainsKey("PhenolConcentration"))
@@ -231,7 +231,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 if (phenol != null)
                 {
-                    WIBContaminateInfo.Impurities.Add(phenol);
+                    contaminantsInfo.Impurities.Add(phenol);
                 }
 
                 if (results.Results.ContainsKey("GuanadineHClConcentration"))
@@ -239,8 +239,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     gUHCL = new DeconImpurity();
                     gUHCL.ImpurityComponentName = NDOStrings.deconImpurityGUHCL;
 
-                    double.TryParse(results.Results["GuanadineHClConcentration"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var GuanadineHClConcentration);
-                    gUHCL.ImpurityConcentration = GuanadineHClConcentration;
+                    double.TryParse(results.Results["GuanadineHClConcentration"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var guanadineHClConcentration);
+                    gUHCL.ImpurityConcentration = guanadineHClConcentration;
                 }
 
                 if (results.Results.ContainsKey("GuanadineConfidenceLevel"))
@@ -257,7 +257,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 if (gUHCL != null)
                 {
-                    WIBContaminateInfo.Impurities.Add(gUHCL);
+                    contaminantsInfo.Impurities.Add(gUHCL);
                 }
 
                 if (results.Results.ContainsKey("GuanadineITCConcentration"))
@@ -265,8 +265,8 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                     gUITC = new DeconImpurity();
                     gUITC.ImpurityComponentName = NDOStrings.deconImpurityGUITC;
 
-                    double.TryParse(results.Results["GuanadineITCConcentration"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var GuanadineITCConcentration);
-                    gUITC.ImpurityConcentration = GuanadineITCConcentration;
+                    double.TryParse(results.Results["GuanadineITCConcentration"].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out var guanadineITCConcentration);
+                    gUITC.ImpurityConcentration = guanadineITCConcentration;
                 }
 
                 if (results.Results.ContainsKey("GuanadineITCConfidenceLevel"))
@@ -283,23 +283,23 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
                 if (gUITC != null)
                 {
-                    WIBContaminateInfo.Impurities.Add(gUITC);
+                    contaminantsInfo.Impurities.Add(gUITC);
                 }
 
                 // Guanidine salts make the total invalid: return false as soon as one is met, and
                 // abs is left at 0.
-                if (WIBContaminateInfo.Impurities != null && WIBContaminateInfo.Impurities.Count > 0)
+                if (contaminantsInfo.Impurities != null && contaminantsInfo.Impurities.Count > 0)
                 {
                     double sum = 0;
-                    foreach (var counts in WIBContaminateInfo.Impurities)
+                    foreach (var impurity in contaminantsInfo.Impurities)
                     {
                         // Contains works on the display names, so it also matches any name that
                         // includes a guanidine label.
-                        if (counts.ImpurityComponentName.Contains(NDOStrings.deconImpurityGUHCL) || counts.ImpurityComponentName.Contains(NDOStrings.deconImpurityGUITC))
+                        if (impurity.ImpurityComponentName.Contains(NDOStrings.deconImpurityGUHCL) || impurity.ImpurityComponentName.Contains(NDOStrings.deconImpurityGUITC))
                         {
                             return false;
                         }
-                        sum += counts.ImpurityConcentration;
+                        sum += impurity.ImpurityConcentration;
                     }
                     abs = sum;
                     return true;

@@ -37,7 +37,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
         /// Holds the serialized sample of the last run that got as far as the prediction step.
         /// Being static, it is shared by every instance and overwritten by each such run.
         /// </summary>
-        public static string LastVecor = string.Empty;
+        public static string LastVector = string.Empty;
         private readonly Guid _measurementId;
         private readonly Dictionary<string, string> _inputArgs;
 
@@ -86,7 +86,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine.Analyzers
             var deconvolutionResults = DeconvolveNucleicAcidSample(dvString.DeserializeDVFromString(), quantMethodName);
             // This is set only after the prediction call returns, so a throwing prediction leaves
             // the previous value in place.
-            LastVecor = dvString;
+            LastVector = dvString;
 
             if (deconvolutionResults == null)
                 return;
