@@ -191,7 +191,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             (_quantMethod.QuantParameters as UVQuantParamObject).QuantPathlength.CurrentPathlength = HelperItems.GetEffectivePathlength(idv);
 
-            HelperItems.SetMeasurmentType(idv, Strings.IDS_Standard);
+            HelperItems.SetMeasurementType(idv, Strings.IDS_Standard);
 
             _isCalibrated = false;
             return true;
@@ -223,7 +223,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
 
             (_quantMethod.QuantParameters as UVQuantParamObject).QuantPathlength.CurrentPathlength = HelperItems.GetEffectivePathlength(idv);
 
-            HelperItems.SetMeasurmentType(idv, Strings.IDS_Standard);
+            HelperItems.SetMeasurementType(idv, Strings.IDS_Standard);
             _isCalibrated = false;
             return true;
         }

@@ -106,16 +106,16 @@ namespace SupportItems
         /// The data vector must implement IParamObjectList, or the cast throws. A missing manager
         /// or status is silently ignored.
         /// </summary>
-        public static void SetMeasurmentType(IDataVector idv, string type)
+        public static void SetMeasurementType(IDataVector idv, string type)
         {
             if (idv != null)
             {
                 IParamObjectManager idvManager = null;
                 ((IParamObjectList)idv).GetParamManager(ref idvManager);
-                SetMeasurmentType(idvManager, type);
+                SetMeasurementType(idvManager, type);
             }
         }
-        public static void SetMeasurmentType(IParamObjectManager ParamObjectManager, string type)
+        public static void SetMeasurementType(IParamObjectManager ParamObjectManager, string type)
         {
             if (ParamObjectManager != null)
             {
@@ -125,10 +125,10 @@ namespace SupportItems
                 {
                     CollectStatus = collectionParamObject as UVCollectStatus;
                 }
-                SetMeasurmentType(CollectStatus, type);
+                SetMeasurementType(CollectStatus, type);
             }
         }
-        public static void SetMeasurmentType(UVCollectStatus CollectStatus, string type)
+        public static void SetMeasurementType(UVCollectStatus CollectStatus, string type)
         {
             if (CollectStatus != null)
             {
