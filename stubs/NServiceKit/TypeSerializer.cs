@@ -1,8 +1,7 @@
 // Stand-in for the third-party NServiceKit.Text library, written from this code's calls:
-// the JSV-like text of a value and the Join extension on a string list.
+// the JSV-like text of a value.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
@@ -23,14 +22,6 @@ namespace NServiceKit.Text
         private static string Format(object value)
         {
             return Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-    }
-
-    public static class StringExtensions
-    {
-        public static string Join(this List<string> items, string separator)
-        {
-            return string.Join(separator, items);
         }
     }
 }
