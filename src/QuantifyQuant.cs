@@ -140,7 +140,7 @@ namespace Pegasus.Backend.Engines.AnalysisEngine
                 if (qntParams != null)
                     qntMethodLocal.QuantParameters = qntParams;
                 // Calibrate if method not calibrated
-                if (qntParams != null && qntParams.QuantGeneral.MethodCalibrated == false)
+                if (qntParams != null && !qntParams.QuantGeneral.MethodCalibrated)
                 {
                     // Calibration must happen before Predict. Parameters of another type keep
                     // the method's own calibration.
